@@ -1,0 +1,9 @@
+using BitMap.Protocol;
+namespace LanroNo.Protocol
+{
+    /// <summary>
+    /// Gives the connected LarkMain and the bus address it connected at.
+    /// </summary>
+    public delegate void SNConnectedEventHandler(LarkMain larkMain, int address);
+    
+}
