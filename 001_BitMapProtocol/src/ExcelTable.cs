@@ -222,7 +222,7 @@ namespace BitMap.Protocol {
                         // The previous workbook is closed without saving before the new one is
                         // opened in the same Excel instance.
                         xBook.Close(false, FileName, Missing.Value);
-                        Marshal.ReleaseComObject(xBook);
+                        if (Marshal.IsComObject(xBook)) Marshal.ReleaseComObject(xBook);
                         xBook = null;
                     }
                     xBook = ConstSetting.xApp.Workbooks._Open(FileName,
@@ -297,17 +297,17 @@ namespace BitMap.Protocol {
         {
             try
             {
-                if (xSheet != null)
+                if (xSheet != null && Marshal.IsComObject(xSheet))
                     Marshal.ReleaseComObject(xSheet);
                 if (xBook != null)
                 {
                     xBook.Close(false, FileName, Missing.Value);
-                    Marshal.ReleaseComObject(xBook);
+                    if (Marshal.IsComObject(xBook)) Marshal.ReleaseComObject(xBook);
                 }
                 if (ConstSetting.xApp != null)
                 {
                     ConstSetting.xApp.Quit();
-                    Marshal.ReleaseComObject(ConstSetting.xApp);
+                    if (Marshal.IsComObject(ConstSetting.xApp)) Marshal.ReleaseComObject(ConstSetting.xApp);
                 }
             }
             catch

@@ -214,15 +214,15 @@ namespace BitMap.Protocol
             {
                 // Each COM object is released in the reverse order it was acquired, including
                 // after a failure.
-                if (sheet != null)
+                if (sheet != null && System.Runtime.InteropServices.Marshal.IsComObject(sheet))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(sheet);
                 }
-                if (book != null)
+                if (book != null && System.Runtime.InteropServices.Marshal.IsComObject(book))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(book);
                 }
-                if (excel != null)
+                if (excel != null && System.Runtime.InteropServices.Marshal.IsComObject(excel))
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(excel);
                 }
@@ -255,7 +255,7 @@ namespace BitMap.Protocol
                     {
                         // The grid cell (j, n) is read from the spreadsheet at the chosen start
                         // row and column, offset by n rows and j columns.
-                        object obj = table.GetCellValue(table.BeginRow + n, table.BeginColumn2 + j);
+                        object obj = table.GetCellValue((int)table.BeginRow + n, (int)table.BeginColumn2 + j);
                         if (obj != null)
                         {
                             dataGridView1[j, n].Value = obj.ToString();

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using BitMap.Common;
 
 namespace BitMap.Protocol
 {

@@ -151,7 +151,7 @@ namespace BitMap.Protocol
             // SortedList keyed by the byte code makes the drop-down follow the numeric order of
             // the codes, not the order of the dictionary.
             SortedList tempList = new SortedList();
-            foreach (KeyValuePair<byte, string> pair in Dralenix.Protocol2.TypeHelper.SensorTypeDict)
+            foreach (KeyValuePair<byte, string> pair in TypeHelper.SensorTypeDict)
             {
                 tempList.Add(pair.Key, pair.Value);
             }
@@ -173,7 +173,7 @@ namespace BitMap.Protocol
         public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
             SortedList tempList = new SortedList();
-            foreach (KeyValuePair<byte, string> pair in Dralenix.Protocol2.TypeHelper.SensorTypeDict)
+            foreach (KeyValuePair<byte, string> pair in TypeHelper.SensorTypeDict)
             {
                 tempList.Add(pair.Key, pair.Value);
             }
@@ -196,7 +196,7 @@ namespace BitMap.Protocol
         {
             SortedList tempList = new SortedList();
             // Only the first string of each entry is offered, ordered by the integer key.
-            foreach (KeyValuePair<Int32, string[]> pair in Dralenix.Protocol2.TypeHelper.SensorSubIdDict)
+            foreach (KeyValuePair<Int32, string[]> pair in TypeHelper.SensorSubIdDict)
             {
                 tempList.Add(pair.Key, pair.Value[0]);
             }
@@ -218,7 +218,7 @@ namespace BitMap.Protocol
         public override TypeConverter.StandardValuesCollection GetStandardValues(ITypeDescriptorContext context)
         {
             // The drop-down follows the dictionary's own order of values.
-            return new TypeConverter.StandardValuesCollection(Dralenix.Protocol2.TypeHelper.ReadingUnitDict.Values);
+            return new TypeConverter.StandardValuesCollection(TypeHelper.ReadingUnitDict.Values);
         }
 
         public override bool GetStandardValuesExclusive(ITypeDescriptorContext context)
@@ -396,9 +396,9 @@ namespace BitMap.Protocol
         public void TypeChanged()
         {
             // Data stays locked while no table shape is set, because Table returns null then.
-            SetPropertyReadOnly(this, "TableColumn", IsReadOnly);
-            SetPropertyReadOnly(this, "TableRow", IsReadOnly);
-            SetPropertyReadOnly(this, "Table", iTempData == null);
+            CommonSetting.SetPropertyReadOnly(this, "TableColumn", IsReadOnly);
+            CommonSetting.SetPropertyReadOnly(this, "TableRow", IsReadOnly);
+            CommonSetting.SetPropertyReadOnly(this, "Table", iTempData == null);
         }
 
         #region Properties
@@ -729,7 +729,7 @@ namespace BitMap.Protocol
             object val = e.Value;
 
             ButtonState state = ButtonState.Normal;
-            if (val is Protocol2.EnumAvailable && ((Protocol2.EnumAvailable)val) == Protocol2.EnumAvailable.Available)
+            if (val is EnumAvailable && ((EnumAvailable)val) == EnumAvailable.Available)
             {
                 state = ButtonState.Checked;
             }
@@ -742,7 +742,7 @@ namespace BitMap.Protocol
         const string YES = "√";
         const string NO = "×";
         public MyBitConverter()
-            : base(typeof(Protocol2.EnumAvailable))
+            : base(typeof(EnumAvailable))
         {
         }
         /// <summary>
@@ -750,7 +750,7 @@ namespace BitMap.Protocol
         /// </summary>
         public override object ConvertTo(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value, Type destinationType)
         {
-            if (value is Protocol2.EnumAvailable && ((Protocol2.EnumAvailable)value) == Protocol2.EnumAvailable.Available)
+            if (value is EnumAvailable && ((EnumAvailable)value) == EnumAvailable.Available)
                 return YES;
             else
                 return NO;
@@ -762,9 +762,9 @@ namespace BitMap.Protocol
         public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
         {
             if (value is string && ((string)value) == YES)
-                return Protocol2.EnumAvailable.Available;
+                return EnumAvailable.Available;
             else
-                return Protocol2.EnumAvailable.Unavailable;
+                return EnumAvailable.Unavailable;
         }
     }
 
