@@ -44,9 +44,11 @@ namespace BitMap.Protocol {
                 return uintData;
             }
             set {
-                // chData holds the bytes in machine order, not big-endian, until Deserialize fills
-                // it.
+                // chData holds the big-endian bytes, the order Serialize writes and Deserialize
+                // reads.
                 byte[] chDatatmp = BitConverter.GetBytes(value);
+                if (BitConverter.IsLittleEndian)
+                    Array.Reverse(chDatatmp);
                 chData = chDatatmp;
                 uintData = value;
             }
@@ -86,7 +88,7 @@ namespace BitMap.Protocol {
 
 
         public void Serialize (Stream fs) {
-            // Writes chData as stored; after a BigUint set that is machine order.
+            // Writes chData as stored: big-endian.
             fs.Write(chData, 0, chData.Length);
         }
 

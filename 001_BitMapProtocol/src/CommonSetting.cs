@@ -238,7 +238,9 @@ namespace BitMap.Protocol
                 // Writes the private field of the attribute instance returned for this property.
                 // Attribute instances from the descriptor can be shared with other properties or
                 // objects of the same type, so the change may reach more than this one property.
-                FieldInfo info = attrType.GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance);
+                // Mono keeps the flag in an auto-property's backing field instead.
+                FieldInfo info = attrType.GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance)
+                    ?? attrType.GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
 
                 if (attrs == null || info == null)
                     return;
@@ -268,7 +270,8 @@ namespace BitMap.Protocol
 
                 // Same technique as SetPropertyVisibility, on the read-only flag of
                 // ReadOnlyAttribute.
-                FieldInfo info = attrType.GetField("isReadOnly", BindingFlags.NonPublic | BindingFlags.Instance|BindingFlags.CreateInstance);
+                FieldInfo info = attrType.GetField("isReadOnly", BindingFlags.NonPublic | BindingFlags.Instance|BindingFlags.CreateInstance)
+                    ?? attrType.GetField("<IsReadOnly>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
 
                 if (attrs == null || info == null)
                     return;

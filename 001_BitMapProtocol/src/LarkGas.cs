@@ -130,6 +130,7 @@ namespace BitMap.Protocol
                 reader.Read(byMapVersion, 0, byMapVersion.Length);
                 bySensorID.Deserialize(stream);
                 reader.Read(bySerialNumber, 0, bySerialNumber.Length);
+                sensorSN = SerialNumber.ConvertFrom(CommonSetting.BytesToString(bySerialNumber));
                 byGasInex.Deserialize(stream);
                 bySensorSubID.Deserialize(stream);
                 reader.Read(byGasName, 0, byGasName.Length);

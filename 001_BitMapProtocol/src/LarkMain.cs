@@ -66,7 +66,12 @@ namespace BitMap.Protocol
                 chFrequencyIR.Deserialize(stream);
                 // Modbus devices supply only the header fields; the per-gas blocks, reserved area
                 // and checksum are not in their stream, so placeholder objects are created
-                // instead.
+                // instead. Every map gets placeholder gas summaries until real ones are set.
+                for (int i = 0; i < simpleGas.Length; i++)
+                {
+                    if (simpleGas[i] == null)
+                        simpleGas[i] = new SimpleLarkGas(false);
+                }
                 if (!IsModbusDevice)
                 {
                     for (int i = 0; i < sensorBitmap.Length; i++)
@@ -86,12 +91,6 @@ namespace BitMap.Protocol
                         if (sensorBitmap[i] == null)
                             sensorBitmap[i] = new SensorBitMap();
                     }
-
-                    for (int i = 0; i < simpleGas.Length; i++)
-                    {
-                        if (simpleGas[i] == null)
-                            simpleGas[i] = new SimpleLarkGas(false);
-                    }
                 }
 
                 // Read after the checksum, so it is outside the fixed map layout.
@@ -110,7 +109,7 @@ namespace BitMap.Protocol
             {
                 // Pull edited values back into the raw fields before writing so the bytes match
                 // what the grid shows.
-                bySerialNumber = sensorSN.ToBytes();
+                bySerialNumber = SensorSN.ToBytes();
                 chGasAvailableBitmap.BigUint2Byte[0] = dataBitmap.Bitmap;
                 // The checksum is computed only when writing to a file. CalculateChksum itself
                 // writes to a MemoryStream, so this check also stops it from recursing.
@@ -168,7 +167,7 @@ namespace BitMap.Protocol
 
             // All bits set except bit 0 in the full big-endian value.
             chGasAvailableBitmap.BigUint = 0xFFFFFFFE;
-            dataBitmap.Bitmap = chGasAvailableBitmap.BigUint2Byte[0];
+            dataBitmap.Bitmap = chGasAvailableBitmap.BigUint2Byte[3];
 
             var nowDate = BitMapDate.ConvertFrom(DateTime.Now);
             ProduceDate = nowDate.ToString();

@@ -30,10 +30,10 @@ namespace BitMap.Protocol
             // another from the same stream, so this order must match the layout of the data map.
             if (FileAccess.Read == access)//Bitmap-->
             {
-                Gas1.Deserialize(stream);
-                Gas2.Deserialize(stream);
-                Gas3.Deserialize(stream);
-                Gas4.Deserialize(stream);
+                Gas1.Serialize(stream, FileAccess.Read);
+                Gas2.Serialize(stream, FileAccess.Read);
+                Gas3.Serialize(stream, FileAccess.Read);
+                Gas4.Serialize(stream, FileAccess.Read);
 
                 DataBitMapChanged();
             }

@@ -211,7 +211,8 @@ namespace BitMap.Protocol
                     Type attrType = typeof(BrowsableAttribute);
 
                     //获取BrowsableAttribute声明中的browsable字段
-                    FieldInfo fieldinfo = attrType.GetField("browsable", BindingFlags.Instance | BindingFlags.NonPublic);
+                    FieldInfo fieldinfo = attrType.GetField("browsable", BindingFlags.Instance | BindingFlags.NonPublic)
+                        ?? attrType.GetField("<Browsable>k__BackingField", BindingFlags.Instance | BindingFlags.NonPublic);
 
                     System.Reflection.FieldInfo field = obj.GetType().GetField("browsable", BindingFlags.Instance | BindingFlags.NonPublic);
                     //修改Browsable所关联的特性值
