@@ -94,12 +94,15 @@ namespace LanroNo.Tests
             gas.TableColumn = "3";
             gas.TableRow = "2";
             string chosenSheet = null;
+            bool lockedBefore = false, lockedAfter = true;
             Dialogs.Script<FormDataTable>(form =>
             {
                 ExcelTable table = Field<ExcelTable>(form, "table");
+                lockedBefore = TypeDescriptor.GetProperties(table)["SheetName"].IsReadOnly;
                 table.FileName = firstBook;
                 table.FileName = secondBook;
                 chosenSheet = table.SheetName;
+                lockedAfter = TypeDescriptor.GetProperties(table)["SheetName"].IsReadOnly;
                 table.BeginColumn = 'b';
                 table.BeginRow = 2;
                 Field<Button>(form, "buttonImport").PerformClick();
@@ -112,6 +115,8 @@ namespace LanroNo.Tests
 
             Assert.Equal("", Dialogs.Stop());
             Assert.Equal("Lookup", chosenSheet);
+            Assert.True(lockedBefore);
+            Assert.False(lockedAfter);
             Assert.Equal(new[] { 10, 11, 12, 13, 14, 77 }, result);
             Excel.Workbook exported = new Excel.Application().Workbooks._Open(Path.Combine(dir, "Book1.xlsx"));
             Excel.Worksheet data = (Excel.Worksheet)exported.Sheets[1];

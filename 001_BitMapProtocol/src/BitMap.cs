@@ -154,8 +154,9 @@ namespace BitMap.Protocol
             for (int i = 0; i < Item.Controls.Count; i++)
             {
                 EnumAvailable bTemp = ((CheckBox)Item.Controls[i]).Checked ? EnumAvailable.Available : EnumAvailable.Unavailable;
-                // Writes through the descriptor, so the Bit setter updates bBitmap and Display.
-                properties[Item.Controls[i].Name].SetValue(value, bTemp);
+                // Writes through the Bit setter, which updates bBitmap and Display. Not through the
+                // descriptor: Mono's skips writes to the rows marked ReadOnly.
+                value.GetType().GetProperty(Item.Controls[i].Name).SetValue(value, bTemp, null);
             }
 
             // Only LarkMainBitmap gets a new instance built from the edited byte. The other types
