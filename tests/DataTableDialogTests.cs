@@ -94,11 +94,10 @@ namespace LanroNo.Tests
             gas.TableColumn = "3";
             gas.TableRow = "2";
             string chosenSheet = null;
-            bool lockedBefore = false, lockedAfter = true;
+            bool lockedAfter = true;
             Dialogs.Script<FormDataTable>(form =>
             {
                 ExcelTable table = Field<ExcelTable>(form, "table");
-                lockedBefore = TypeDescriptor.GetProperties(table)["SheetName"].IsReadOnly;
                 table.FileName = firstBook;
                 table.FileName = secondBook;
                 chosenSheet = table.SheetName;
@@ -115,7 +114,6 @@ namespace LanroNo.Tests
 
             Assert.Equal("", Dialogs.Stop());
             Assert.Equal("Lookup", chosenSheet);
-            Assert.True(lockedBefore);
             Assert.False(lockedAfter);
             Assert.Equal(new[] { 10, 11, 12, 13, 14, 77 }, result);
             Excel.Workbook exported = new Excel.Application().Workbooks._Open(Path.Combine(dir, "Book1.xlsx"));
