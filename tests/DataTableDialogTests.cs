@@ -40,7 +40,7 @@ namespace LanroNo.Tests
             watchdog = new Timer { Interval = 100 };
             watchdog.Tick += (s, e) =>
             {
-                foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => !(f is TForm)).ToList())
+                foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => f.Modal && !(f is TForm)).ToList())
                 {
                     closed += other.GetType().Name + ";";
                     other.Close();
