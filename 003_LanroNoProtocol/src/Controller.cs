@@ -461,7 +461,7 @@ namespace LanroNo.Protocol
                     }
                     var m_response = response.Data;
 
-                    LarkMain larkMain = new LarkMain(false);
+                    LarkMain larkMain = new LarkMain(false) { IsModbusDevice = true };
                     using (MemoryStream ms = new MemoryStream())
                     {
                         // Only numberOfBytes bytes from the device are deserialized, not the full
@@ -517,6 +517,7 @@ namespace LanroNo.Protocol
                 {
                     ms.Write(m_response.value, 0, m_response.numberOfBytes);
                     ms.Seek(0, SeekOrigin.Begin);
+                    larkMain.IsModbusDevice = true;
                     larkMain.Serialize(ms, FileAccess.Read);
                 }
 
@@ -527,13 +528,13 @@ namespace LanroNo.Protocol
                 return false;
             }
 
-            // Each channel block is read only when its map bit is set. Blocks start at 0x0100
-            // steps, one per channel, and any failure aborts the whole read with false, leaving
-            // the channels before it filled in.
+            // Each channel block is read only when its map bit is clear: the gas is present.
+            // Blocks start at 0x0100 steps, one per channel, and any failure aborts the whole
+            // read with false, leaving the channels before it filled in.
             try
             {
                 //Function code 04 CH1
-                if (larkMain.SensorMap.Bit00 == EnumAvailable.Active)
+                if (larkMain.SensorMap.Bit00 == EnumAvailable.Available)
                 {
                     request.firstRegisterAddress = 0x0100;
                     request.numberOfRegisters = 42;
@@ -560,7 +561,7 @@ namespace LanroNo.Protocol
             try
             {
                 //Function code 04 CH2
-                if (larkMain.SensorMap.Bit01 == EnumAvailable.Active)
+                if (larkMain.SensorMap.Bit01 == EnumAvailable.Available)
                 {
                     request.firstRegisterAddress = 0x0200;
                     request.numberOfRegisters = 42;
@@ -587,7 +588,7 @@ namespace LanroNo.Protocol
             try
             {
                 //Function code 04 CH3
-                if (larkMain.SensorMap.Bit02 == EnumAvailable.Active)
+                if (larkMain.SensorMap.Bit02 == EnumAvailable.Available)
                 {
                     request.firstRegisterAddress = 0x0300;
                     request.numberOfRegisters = 42;
@@ -614,7 +615,7 @@ namespace LanroNo.Protocol
             try
             {
                 //Function code 04 CH4
-                if (larkMain.SensorMap.Bit03 == EnumAvailable.Active)
+                if (larkMain.SensorMap.Bit03 == EnumAvailable.Available)
                 {
                     request.firstRegisterAddress = 0x0400;
                     request.numberOfRegisters = 42;
@@ -953,9 +954,9 @@ namespace LanroNo.Protocol
                         // sent. When neither is, the value left from the previous loop pass, or
                         // the default, is sent.
                         request.registerAddress = (ushort)(0x103C + i);
-                        if (userCalBitmap.Bit00 == EnumAvailable.Active)
+                        if (userCalBitmap.Bit00 == EnumAvailable.Available)
                             request.value = 65534;
-                        if (userCalBitmap.Bit01 == EnumAvailable.Active)
+                        if (userCalBitmap.Bit01 == EnumAvailable.Available)
                             request.value = 65532;
                         var response = session.SendRequest<ResponseFunc06>(0x06, request);
                         if(response == null)
