@@ -122,36 +122,37 @@ namespace LanroNo.DataModel
 
         public void SaveData()
         {            
+            // The file and the pending rows are taken when the save is asked for, so a save asked
+            // for at the rollover writes them to the file that was current then.
+            string file = this.ExcelFilePath;
+            if (string.IsNullOrEmpty(file))
+                return;
+            DataSet ds = null;
+
+            // Store holds the same lock while adding rows, so no row is lost between the
+            // copy and the clear.
+            lock (this.store4Excel)
+            {
+                ds = this.store4Excel.Copy();
+                foreach (var table in this.store4Excel.Tables)
+                {
+                    (table as DataTable).Rows.Clear();
+                }
+            }
             // A background thread, so an unfinished write does not keep the process alive at exit.
-            new Thread(ThreadSave) { IsBackground = true }.Start();
+            new Thread(() => ThreadSave(file, ds)) { IsBackground = true }.Start();
         }
 
-        private void ThreadSave()
+        private void ThreadSave(string file, DataSet ds)
         {
             DateTime start = DateTime.Now;
             try
             {
-                if (!string.IsNullOrEmpty(this.ExcelFilePath))
-                {
-                    DataSet ds = null;
+                this.excelop.Serialize(file, ds, true);
+                ds.Clear();
 
-                    // Store holds the same lock while adding rows, so no row is lost between the
-                    // copy and the clear.
-                    lock (this.store4Excel)
-                    {
-                        ds = this.store4Excel.Copy();
-                        foreach (var table in this.store4Excel.Tables)
-                        {
-                            (table as DataTable).Rows.Clear();
-                        }
-                    }
-
-                    this.excelop.Serialize(this.ExcelFilePath, ds, true);
-                    ds.Clear();
-
-                    int tic = (int)(DateTime.Now - start).TotalMilliseconds;
-                    LogHelper.WriteLog(this.GetType(), string.Format("ThreadSave: {0} ms.", tic));
-                }                
+                int tic = (int)(DateTime.Now - start).TotalMilliseconds;
+                LogHelper.WriteLog(this.GetType(), string.Format("ThreadSave: {0} ms.", tic));
             }
             catch (Exception ex)
             {
@@ -256,9 +257,8 @@ namespace LanroNo.DataModel
 
             if (dtable.Rows.Count > DataStore.MaxRow)
             {
-                // Delete followed by RemoveAt removes the oldest row outright, so no deleted row
-                // is left in the table.
-                dtable.Rows[0].Delete();
+                // RemoveAt removes the oldest row outright, so no deleted row is left in the
+                // table.
                 dtable.Rows.RemoveAt(0);
             }
 
@@ -319,7 +319,6 @@ namespace LanroNo.DataModel
 
                 if (dtable.Rows.Count > DataStore.MaxRow)
                 {
-                    dtable.Rows[0].Delete();
                     dtable.Rows.RemoveAt(0);
                 }
             }
