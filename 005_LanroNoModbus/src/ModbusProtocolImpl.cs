@@ -28,7 +28,7 @@ namespace LanroNo.Modbus
             this.stream = stream;
         }
 
-        public static ushort Crc(byte[] bytes, int count)
+        static ushort Crc(byte[] bytes, int count)
         {
             ushort crc = 0xFFFF;
             for (int i = 0; i < count; i++)
