@@ -141,16 +141,22 @@ namespace LanroNo.Tests
         {
             Controller controller = bus.Connect(1, 2, 3);
             List<Datalog[]> bundles = new List<Datalog[]>();
-            controller.DatalogsCollectedEvent += (rec, time, datalogs) => { lock (bundles) bundles.Add(datalogs.ToArray()); };
+            Func<int> count = () => { lock (bundles) return bundles.Count; };
+            bool completed = false;
+            int before = -1;
+            controller.DatalogsCollectedEvent += (rec, time, datalogs) => { lock (bundles) bundles.Add(datalogs.ToArray()); completed = true; };
+            // Runs after the Controller's own handler: a reading that completed no bundle is held
+            // in a half-collected round when the sensor is deactivated.
+            controller.DatalogReceivedEvent += datalog =>
+            {
+                if (!completed && before < 0 && count() >= 2) { before = count(); controller.SNDeactivated(Third); }
+                completed = false;
+            };
             controller.SNActivated(First);
             controller.SNActivated(Third);
             controller.SetDAQFrequency(300);
             controller.QueryDatalogStarted();
-            Func<int> count = () => { lock (bundles) return bundles.Count; };
-            for (int i = 0; i < 50 && count() < 2; i++) Thread.Sleep(100);
-            controller.SNDeactivated(Third);
-            int before = count();
-            for (int i = 0; i < 50 && count() < before + 3; i++) Thread.Sleep(100);
+            for (int i = 0; i < 80 && (before < 0 || count() < before + 3); i++) Thread.Sleep(100);
             controller.DatalogStop();
             Thread.Sleep(300);
             int stopped = count();
@@ -162,7 +168,8 @@ namespace LanroNo.Tests
             Assert.NotEqual(bundles[0][0].Det_Temp, bundles[1][0].Det_Temp);
             Assert.Equal(20030, bundles[0].Single(d => d.Address == 3).Gas1_Reading / 10 * 10);
             Assert.Equal(0, bundles[0].Single(d => d.Address == 3).Gas2_Reading);
-            Assert.All(bundles.Skip(before + 1).Take(2), b => Assert.Equal(new[] { 1 }, b.Select(d => d.Address)));
+            Assert.True(before >= 2 && stopped >= before + 3, before + " bundles before, " + stopped + " in all");
+            Assert.All(bundles.Skip(before), b => Assert.Equal(new[] { 1 }, b.Select(d => d.Address)));
         }
     }
 }

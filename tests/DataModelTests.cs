@@ -192,16 +192,16 @@ namespace LanroNo.Tests
             SampleResult sample = new SampleResult(First, "Gas1", 29815, 500) { Duration = 3 };
             uint[] finished = null;
             sample.SampleFinishingEvent += (det, reference) => finished = new[] { det, reference };
-            sample.CountNewSet(100, 200, 2950, 3010);
-            sample.CountNewSet(110, 210, 2951, 3011);
+            sample.CountNewSet(19996, 24996, 2950, 3010);
+            sample.CountNewSet(19998, 24998, 2951, 3011);
             Assert.Null(finished);
-            sample.CountNewSet(120, 220, 2952, 3012);
+            sample.CountNewSet(20000, 25000, 2952, 3012);
             sample.CountNewSet(999, 999, 0, 0);
 
-            Assert.Equal(new uint[] { 110, 210 }, finished);
+            Assert.Equal(new uint[] { 19998, 24998 }, finished);
             Assert.True(sample.IsFinished);
             Assert.Equal(3012u, sample.LampTemp);
-            Assert.Equal(523809u, sample.BAverage);
+            Assert.Equal(799983u, sample.BAverage);
         }
 
         [Fact]

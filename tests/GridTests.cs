@@ -59,6 +59,17 @@ namespace LanroNo.Tests
             return Items(grid).Where(i => i.GridItemType == type).Select(i => i.Label).ToArray();
         }
 
+        // Strings, not grid items: xunit's report of a failed search through grid items never ends.
+        static string[] Names(PropertyGrid grid)
+        {
+            return Items(grid).Where(i => i.PropertyDescriptor != null).Select(i => i.PropertyDescriptor.Name).ToArray();
+        }
+
+        static string[] Paths(PropertyGrid grid)
+        {
+            return Items(grid).Where(i => i.Parent != null).Select(i => i.Parent.Label + "/" + i.Label).ToArray();
+        }
+
         /// <summary>Sets a row's value as the grid does when an edit is committed, and raises its event.</summary>
         static void Commit(PropertyGrid grid, GridItem item, object value)
         {
@@ -67,6 +78,13 @@ namespace LanroNo.Tests
             item.PropertyDescriptor.SetValue(owner, value);
             typeof(PropertyGrid).GetMethod("OnPropertyValueChanged", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(grid, new object[] { new PropertyValueChangedEventArgs(item, old) });
+        }
+
+        /// <summary>Opens a row's drop-down editor through the grid's own entry, as a click on its button does.</summary>
+        static void GridEdit(GridItem item, Action<Control> user)
+        {
+            item.GetType().GetMethod("EditValue", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(IWindowsFormsEditorService) }, null)
+                .Invoke(item, new object[] { new EditorService(user) });
         }
 
         static object Edit(System.Drawing.Design.UITypeEditor editor, object instance, object value, Action<Control> user)
@@ -101,8 +119,8 @@ namespace LanroNo.Tests
             object bitmap = Edit(new BitmapEditor(), map, map.SensorMap, box => Tick(box, "GAS 3"));
             map.SensorMap = (LarkMainBitmap)bitmap;
             Assert.Equal(0xFA, map.SensorMap.Bitmap);
-            Assert.Contains(Items(grid), i => i.PropertyDescriptor != null && i.PropertyDescriptor.Name == "Sensor3");
-            Assert.DoesNotContain(Items(grid), i => i.PropertyDescriptor != null && i.PropertyDescriptor.Name == "Sensor2");
+            Assert.Contains("Sensor3", Names(grid));
+            Assert.DoesNotContain("Sensor2", Names(grid));
 
             object date = Edit(new MyDateTimeEditor(), map, "20240131", box => Pick(box, new DateTime(2025, 2, 3)));
             Assert.Equal("20250203", date);
@@ -121,8 +139,7 @@ namespace LanroNo.Tests
                 Labels(grid, GridItemType.Category));
             Assert.DoesNotContain("Gas User Zero Calibration Data", Labels(grid, GridItemType.Property));
 
-            object ticked = Edit(new BitmapEditor(), gas, gas.UserCaliBitmap, box => Tick(box, "Zero Calibration"));
-            Commit(grid, Item(grid, " User Calibration Data", "Gas User Calib Available Bitmap"), ticked);
+            GridEdit(Item(grid, " User Calibration Data", "Gas User Calib Available Bitmap"), box => Tick(box, "Zero Calibration"));
             Assert.Contains("Gas User Zero Calibration Data", Labels(grid, GridItemType.Property));
 
             GridItem chamber = Item(grid, "Gas DAQ Chamber Temp", "Data");
@@ -143,12 +160,13 @@ namespace LanroNo.Tests
 
             Assert.Equal(new[] { " User Calibration Data" }, Labels(grid, GridItemType.Category));
             Assert.True(Item(grid, " User Calibration Data", "Gas 1").PropertyDescriptor.IsReadOnly);
-            Assert.Contains(Items(grid), i => i.Label == "Gas User Zero Calibration Data" && i.Parent.Label == "Gas 4");
+            Assert.Contains("Gas 4/Gas User Calib Available Bitmap", Paths(grid));
+            Assert.DoesNotContain("Gas User Zero Calibration Data", Labels(grid, GridItemType.Property));
 
             object ticked = Edit(new BitmapEditor(), calibration.Gas1, calibration.Gas1.UserCaliBitmap, box => Tick(box, "Zero Calibration"));
             calibration.Gas1.UserCaliBitmap = (UserCalBitmap)ticked;
-            Assert.Contains(Items(grid), i => i.Label == "Gas User Zero Calibration Data" && i.Parent.Label == "Gas 1");
-            Assert.DoesNotContain(Items(grid), i => i.Label == "Gas User Calib Span 1 Data" && i.Parent.Label == "Gas 1");
+            Assert.Contains("Gas 1/Gas User Zero Calibration Data", Paths(grid));
+            Assert.DoesNotContain("Gas 1/Gas User Calib Span 1 Data", Paths(grid));
 
             uint[] edited = (uint[])Edit(new BitMap.Protocol.ArrayEditor(), calibration.Gas1, new uint[] { 1, 2, uint.MaxValue }, dropDown =>
             {

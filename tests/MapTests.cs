@@ -120,6 +120,13 @@ namespace LanroNo.Tests
             Assert.Equal(0xF2, all.Gas4.UserCaliBitmap.Bitmap);
             Assert.Equal(1014u, all.Gas4.UserSpanConcentration2);
             Assert.Equal(four.Length, four.Position);
+
+            // 0xF2 marks zero, span 2 and span 3 (a clear bit is Available); each gas shows just those rows.
+            string[] rows = { "UserCaliZeroData", "UserSpanConcentration1", "UserCaliSpan1Data", "UserSpanConcentration2", "UserCaliSpan2Data",
+                "UserSpanConcentration3", "UserCaliSpan3Data", "UserSpanConcentration4", "UserCaliSpan4Data", "UserSpanConcentration5", "UserCaliSpan5Data" };
+            foreach (object gas in new object[] { all.Gas1, all.Gas2, all.Gas3, all.Gas4 })
+                Assert.Equal(new[] { "UserCaliZeroData", "UserSpanConcentration2", "UserCaliSpan2Data", "UserSpanConcentration3", "UserCaliSpan3Data" },
+                    rows.Where(row => Browsable(gas, row)));
         }
     }
 }

@@ -159,16 +159,10 @@ namespace BitMap.Protocol
                 value.GetType().GetProperty(Item.Controls[i].Name).SetValue(value, bTemp, null);
             }
 
-            // Only LarkMainBitmap gets a new instance built from the edited byte. The other types
-            // come back as the same object, edited in place.
-            if (value is LarkMainBitmap)
-            {
-                return new LarkMainBitmap(((LarkMainBitmap)value).Bitmap);
-            }
-            else
-            {
-                return value;
-            }
+            // Every bitmap comes back as a new instance of its own type built from the edited
+            // byte, since a grid commits an editor's result only when it is another object, and
+            // only then runs the owner's setter.
+            return Activator.CreateInstance(value.GetType(), ((DataBitmap)value).bBitmap);
         }
     }
 

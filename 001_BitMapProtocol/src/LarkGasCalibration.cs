@@ -78,6 +78,7 @@ namespace BitMap.Protocol
                 // lower-order byte of the big-endian value decides which records are shown; the
                 // other three are ignored here.
                 userCalBitmap.Bitmap = byUserCaliBitmap.BigUint2Byte[3];
+                UserCaliBitmapChanged();
 
                 // Read order must match the device image exactly: bitmap, six zero values, then
                 // for each of five spans one concentration followed by six readings, 1 + 6 + 5 *

@@ -62,6 +62,7 @@ namespace BitMap.Protocol
                 // UserCaliBitmap setter writes the first byte; keep both in mind before changing
                 // either index.
                 userCalBitmap.Bitmap = byUserCaliBitmap.BigUint2Byte[3];
+                UserCaliBitmapChanged();
 
                 for (int i = 0; i < intUserCaliDataZero.Length; i++)
                 {

@@ -314,6 +314,7 @@ namespace BitMap.Protocol
                 //User Cal Data
                 byUserCaliBitmap.Deserialize(stream);
                 userCalBitmap.Bitmap = byUserCaliBitmap.BigUint2Byte[3];
+                UserCaliBitmapChanged();
 
                 // The loop bound comes from the array length, so replacing a data array through
                 // its setter with one of a different length changes how many values are read and

@@ -58,6 +58,7 @@ namespace BitMap.Protocol
                 // The bitmap is taken from byte index 3 of the big-endian value, whereas the
                 // setter of UserCaliBitmap writes index 0.
                 this.userCalBitmap.Bitmap = byUserCaliBitmap.BigUint2Byte[3];
+                this.UserCaliBitmapChanged();
 
                 // Loop bounds come from the array lengths, so resizing an array changes how many
                 // fields are consumed from the stream.

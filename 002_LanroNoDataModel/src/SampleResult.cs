@@ -33,10 +33,9 @@ namespace LanroNo.DataModel
         public uint DetAverage { get { return detAverage; } }
         public uint RefAverage { get { return refAverage; } }
         /// <summary>
-        /// Ratio scaled by 1e6 in uint arithmetic; it throws when refAverage is 0, and the product
-        /// overflows once detAverage exceeds about 4294.
+        /// Ratio scaled by 1e6, with the product taken in 64 bits; it throws when refAverage is 0.
         /// </summary>
-        public uint BAverage { get { return 1000000 * detAverage / refAverage; } }
+        public uint BAverage { get { return (uint)(1000000UL * detAverage / refAverage); } }
         public uint Duration { get; set; }
 
         bool switcher;

@@ -318,6 +318,8 @@ namespace LanroNo.Protocol
                 {
                     device.IsChosen = false;
                     addresses.Remove(device.Address);
+                    // A half-collected round is dropped, so the next round starts clean.
+                    datalogs.Clear();
                     return;
                 }
             }
@@ -338,7 +340,7 @@ namespace LanroNo.Protocol
 
             // A bundle is complete when one reading per chosen address has arrived;
             // DatalogAlreadyExisted keeps a second reading from the same address from counting
-            // twice. If addresses change mid-cycle, the count may never match or may match early.
+            // twice, and SNDeactivated drops a round that is half collected.
             if (datalogs.Count == addresses.Count)
             {
                 datalogRec++;
