@@ -171,5 +171,23 @@ namespace LanroNo.Tests
             Assert.True(before >= 2 && stopped >= before + 3, before + " bundles before, " + stopped + " in all");
             Assert.All(bundles.Skip(before), b => Assert.Equal(new[] { 1 }, b.Select(d => d.Address)));
         }
+
+        [Fact]
+        public void PollingKeepsItsSetPeriodAcrossRestarts()
+        {
+            Controller controller = bus.Connect(1, 2, 3);
+            int readings = 0;
+            controller.DatalogReceivedEvent += datalog => Interlocked.Increment(ref readings);
+            controller.SNActivated(First);
+            controller.SNActivated(Third);
+            controller.SetDAQFrequency(1000);
+            controller.QueryDatalogStarted();
+            controller.DatalogStop();
+            controller.QueryDatalogStarted();
+            Thread.Sleep(1300);
+            controller.DatalogStop();
+            // 1000 ms over two sensors is a reading every 500 ms; divided again it would be 250 ms.
+            Assert.InRange(readings, 1, 3);
+        }
     }
 }

@@ -132,6 +132,10 @@ namespace LanroNo.Protocol
         }
 
         public int PollingFrequency { get; set; }
+        /// <summary>
+        /// Per-device interval in ms, worked out from PollingFrequency at each start.
+        /// </summary>
+        private int pollingInterval;
         public bool Started { get; set; }
         public bool Paused { get; set; }
 
@@ -178,13 +182,12 @@ namespace LanroNo.Protocol
         {
             // The per-device interval is the overall polling period divided across the chosen
             // addresses, with a 125 ms floor. Example: 1000 ms over 4 sensors gives 250 ms; over
-            // 10 sensors 100 ms is raised to 125. The result overwrites PollingFrequency, so
-            // calling this twice divides again: 1000 over 4 sensors becomes 250, then 62 raised to
-            // 125.
+            // 10 sensors 100 ms is raised to 125. PollingFrequency keeps the set period, so a restart
+            // divides the same period again.
             int v = addresses.Count > 0 ? PollingFrequency / addresses.Count : PollingFrequency;
             if (v < 125)
                 v = 125;
-            PollingFrequency = v;
+            pollingInterval = v;
 
             //timer
             timer.Interval = TimerInterval;
@@ -413,9 +416,9 @@ namespace LanroNo.Protocol
             {
                 DateTime tickTime = DateTime.Now;
                 // The timer fires every TimerInterval ms, but a device is polled only once
-                // PollingFrequency ms have passed since the last poll. This means each tick polls
+                // pollingInterval ms have passed since the last poll. This means each tick polls
                 // at most one device, and the tick only sets the rate at which that check runs.
-                if ((tickTime - datalogSampleTime).TotalMilliseconds >= PollingFrequency)
+                if ((tickTime - datalogSampleTime).TotalMilliseconds >= pollingInterval)
                 {
                     QueryDatalog();
                     index++;
