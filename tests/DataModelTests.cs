@@ -157,6 +157,18 @@ namespace LanroNo.Tests
                 }
             }
             Assert.Equal(new[] { First + ":4 10:00:04", First + ":5 10:00:05", Second + ":4 10:00:04", Second + ":5 10:00:05" }, saved);
+
+            // Creating the tables again keeps the old database as a backup.
+            string dir = Path.GetDirectoryName(db);
+            foreach (string old in Directory.GetFiles(dir, "autosave-Instance7-*"))
+                File.Delete(old);
+            new AutoSaveThread(ref data, 7).CreateTables();
+            using (SQLiteConnection connection = new SQLiteConnection("Data Source=" + Directory.GetFiles(dir, "autosave-Instance7-*-Backup.db").Single()))
+            {
+                connection.Open();
+                using (SQLiteCommand query = new SQLiteCommand("SELECT COUNT(*) FROM '" + Second + "'", connection))
+                    Assert.Equal(2L, query.ExecuteScalar());
+            }
         }
 
         [Fact]
@@ -173,12 +185,14 @@ namespace LanroNo.Tests
             ExcelInterOp interop = new ExcelInterOp();
             string created = null;
             interop.NewExcelFileCreatedEvent += file => created = file;
-            interop.DeSerializeFinishedEvent += () => { };
             interop.GenerateSamplingSheets(data, null);
             Assert.Contains("DAQ Lookup Table", created);
+            // Instances with no subscribers write and read as well.
+            string copy = Path.Combine(Path.GetDirectoryName(created), Guid.NewGuid() + ".xlsx");
+            new ExcelInterOp().GenerateSamplingSheets(data, copy);
 
             Sensor read = new Sensor(First);
-            read.DataTableToModel(interop.RetrieveDataSet(created).Tables[First]);
+            read.DataTableToModel(interop.RetrieveDataSet(copy).Tables[First]);
             Assert.Equal(29815u, read.SampleModel.DAQChamberTempLookupTable.GetValue(2, 0));
             Assert.Equal(500u, read.SampleModel.ConcentrationVector[1].GetValue(0, 4));
             Assert.Equal(123456u, read.SampleModel.DetLookupTable[1].GetValue(3, 4));
@@ -211,6 +225,9 @@ namespace LanroNo.Tests
             table.SetValue(3, 5, 77);
             Assert.Equal(new byte[] { 5, 3 }, table.Find(77));
             Assert.Equal(new byte[] { 0xff, 0xff }, table.Find(78));
+            // Each walk over the table starts again at its first cell.
+            Assert.Equal(77u, table.Cast<uint>().ElementAt(43));
+            Assert.Equal(160, table.Cast<uint>().Count());
             Assert.Equal(new byte[] { 1, 2, 3, 4 }, new LookupNode(0x01020304).ToBytes());
             Assert.Equal(0u, new LookupNode("x").Value);
             Assert.Equal(new byte[] { 0x6A, 0xA4 }, Temp.DefaultTemp.ToBytes());

@@ -82,7 +82,7 @@ namespace LanroNo.DataModel
         }
 
         /// <summary>
-        /// Returns once the insert task is queued. Failures inside the task are not caught here.
+        /// Returns once the insert task is queued. Failures inside the task are logged by the task.
         /// </summary>
         public void Save(int rowsToSave)
         {
@@ -102,11 +102,12 @@ namespace LanroNo.DataModel
             if (File.Exists(dbfilename))
             {
                 FileInfo finfo = new FileInfo(dbfilename);
-                // The archive name is built from the last access time and the instance number, but
-                // no file is copied to it, and the old file is then deleted.
+                // The archive name is built from the last access time and the instance number; the
+                // old file is copied to it and then deleted.
                 string arcDbFilename = finfo.FullName.Substring(0, finfo.FullName.Length-3) + 
                     string.Format("-{0}-{1}-{2}--{3}-{4}-{5}-Instance{6}-Backup.db", finfo.LastAccessTime.Year, finfo.LastAccessTime.Month, finfo.LastAccessTime.Day,
                                                                                                     finfo.LastAccessTime.Hour, finfo.LastAccessTime.Minute, finfo.LastAccessTime.Second, this.instanceNumber);                
+                File.Copy(dbfilename, arcDbFilename, true);
                 if (File.Exists(dbfilename))
                 {
                     File.Delete(dbfilename);
@@ -154,7 +155,7 @@ namespace LanroNo.DataModel
                         }
                     }
                 }
-            });
+            }).ContinueWith(task => LogHelper.WriteLog(this.GetType(), task.Exception), TaskContinuationOptions.OnlyOnFaulted);
         }        
     }
 }

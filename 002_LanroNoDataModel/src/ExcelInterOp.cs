@@ -19,6 +19,13 @@ namespace LanroNo.DataModel
 
         public ExcelInterOp()
         {
+            // Empty handlers let these events be raised without a null check.
+            NewExcelFileCreatedEvent += (file) =>
+            {
+            };
+            DeSerializeFinishedEvent += () =>
+            {
+            };
             op.DeSerializeFinishedEvent += () =>
             {
                 this.DeSerializeFinishedEvent();
@@ -52,7 +59,6 @@ namespace LanroNo.DataModel
         public void GenerateSamplingSheets(DataSet dataset)
         {
             op.Serialize(this.filename, dataset, false);
-            // The event has no default handler, so a subscriber is needed before this is called.
             NewExcelFileCreatedEvent(this.filename);
         }
 

@@ -30,8 +30,8 @@ namespace LanroNo.DataModel
                 lookupNodes.Add(uint.MaxValue);
             }
 
-            // A single shared enumerator is created once, so every foreach over this table reuses
-            // it and nothing rewinds it.
+            // A single shared enumerator is created once; GetEnumerator rewinds it, so each
+            // foreach over this table starts at the first cell.
             iter = new LookupTableEnumerator(ref lookupNodes);
         }
 
@@ -130,6 +130,7 @@ namespace LanroNo.DataModel
 
         public IEnumerator GetEnumerator()
         {
+            iter.Reset();
             return iter;
         }
     }
