@@ -44,8 +44,14 @@ namespace LanroNo.Tests
         [Fact]
         public void GasMapWrittenPlainReadsBackWithItsSectionChecksums()
         {
-            LarkGas read;
-            byte[] bytes = WriteAndReadBack(NewGas(), out read);
+            LarkGas gas = NewGas(), read;
+            // Counts changed after the tables' cells were edited keep the edits.
+            gas.TableRowNumber = "12";
+            gas.TableColumnNumber = "6";
+            gas.GasCompensationB.GasReading.iTableData[7] = 4321;
+            gas.GasCompensationB.GasTableRow = "9";
+            gas.GasCompensationB.GasTableColumn = "4";
+            byte[] bytes = WriteAndReadBack(gas, out read);
 
             Assert.Equal(Sum(bytes, 0, 507), BitConverter.ToUInt32(bytes, 508));
             Assert.Equal(Sum(bytes, 512, 3067), BitConverter.ToUInt32(bytes, 3068));
@@ -53,9 +59,11 @@ namespace LanroNo.Tests
             Assert.Equal("1010002000071712", read.SensorSN);
             Assert.Equal("CO", read.SensorSubType);
             Assert.Equal("500", read.GasRange1);
-            Assert.Equal("20", read.TableRowNumber);
+            Assert.Equal("12", read.TableRowNumber);
             Assert.Equal(1234, read.Table5.iTableData[3]);
             Assert.Equal(2980, read.TableAll.iTableData[1]);
+            Assert.Equal("9", read.GasCompensationB.GasTableRow);
+            Assert.Equal(4321, read.GasCompensationB.GasReading.iTableData[7]);
         }
 
         [Fact]

@@ -94,6 +94,8 @@ namespace LanroNo.Tests
             Assert.Equal("35", gas.AlarmLimit1);
             Assert.Equal("30", gas.WarmupTime);
             Assert.Equal("CO(PPM)", gas.ToString());
+            // A block cut short is refused, not read with the bytes of an earlier field.
+            Assert.Throws<EndOfStreamException>(() => new SimpleLarkGas(true).Serialize(new MemoryStream(block, 0, 82), FileAccess.Read));
         }
 
         [Fact]

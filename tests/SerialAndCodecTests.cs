@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Text;
@@ -59,6 +60,13 @@ namespace LanroNo.Tests
             DataTable table = TypeHelper.ConvertArrayToDataTable(new[] { 1, 2, 3, 4, 5, 6 }, 3, 2);
             Assert.Equal(6, table.Rows[1][2]);
             Assert.Equal(new[] { 1, 2, 3, 4, 5, 6 }, TypeHelper.ConvertDataTableToArray<int>(table));
+
+            // Hiding a property with no Browsable attribute of its own leaves the others shown.
+            SerialNumber sn = SerialNumber.ConvertFrom("1010002000011711");
+            TypeHelper.SetPropertyAvailability(sn, "HardwareVersion", false);
+            bool othersShown = TypeDescriptor.GetProperties(sn)["FirmwareVersion"].IsBrowsable;
+            TypeHelper.SetPropertyAvailability(sn, "HardwareVersion", true);
+            Assert.True(othersShown);
         }
     }
 }

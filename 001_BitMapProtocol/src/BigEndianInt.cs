@@ -93,9 +93,7 @@ namespace BitMap.Protocol {
         }
 
         public void Deserialize(Stream fs) {
-            // The byte count actually read is ignored, so a short stream leaves old bytes in the
-            // tail.
-            fs.Read(chData, 0, chData.Length);
+            ReadBytes(fs);
             // A copy is reversed so chData keeps the raw big-endian bytes; e.g. 00 00 01 02 gives
             // 258.
             byte[] chDatatmp = new byte[4];
@@ -105,10 +103,23 @@ namespace BitMap.Protocol {
         }
         public void Deserialize2(Stream fs)
         {
-            fs.Read(chData, 0, chData.Length);
-            // Reverses chData itself, so later Serialize or ToBytes return the reversed bytes.
-            Array.Reverse(chData);
-            intData = BitConverter.ToInt32(chData, 0);
+            ReadBytes(fs);
+            // As in Deserialize, a reversed copy is decoded and chData keeps the big-endian bytes.
+            byte[] chDatatmp = (byte[])chData.Clone();
+            Array.Reverse(chDatatmp);
+            intData = BitConverter.ToInt32(chDatatmp, 0);
+            uintData = (uint)intData;
+        }
+
+        /// <summary>
+        /// Fills all four bytes of chData, however the stream splits them; a stream that ends
+        /// first throws.
+        /// </summary>
+        private void ReadBytes(Stream fs)
+        {
+            for (int read = 0, n; read < chData.Length; read += n)
+                if ((n = fs.Read(chData, read, chData.Length - read)) == 0)
+                    throw new EndOfStreamException();
         }
 
         public byte[] ToBytes() {

@@ -158,6 +158,7 @@ namespace BitMap.Protocol
                 // descriptor: Mono's skips writes to the rows marked ReadOnly.
                 value.GetType().GetProperty(Item.Controls[i].Name).SetValue(value, bTemp, null);
             }
+            Item.Dispose();
 
             // Every bitmap comes back as a new instance of its own type built from the edited
             // byte, since a grid commits an editor's result only when it is another object, and

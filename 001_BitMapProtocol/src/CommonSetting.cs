@@ -242,11 +242,11 @@ namespace BitMap.Protocol
                 FieldInfo info = attrType.GetField("browsable", BindingFlags.NonPublic | BindingFlags.Instance)
                     ?? attrType.GetField("<Browsable>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
 
-                if (attrs == null || info == null)
+                // If the property has no Browsable attribute, the indexer returns the default
+                // instance that every such property shares, so nothing is written.
+                if (attrs == null || info == null || ReferenceEquals(attrs[attrType], BrowsableAttribute.Default))
                     return;
 
-                // If the property has no Browsable attribute, the indexer returns a default
-                // instance, so the field write lands on that default.
                 info.SetValue(attrs[attrType], visible);
             }
             catch (Exception e)
@@ -273,7 +273,7 @@ namespace BitMap.Protocol
                 FieldInfo info = attrType.GetField("isReadOnly", BindingFlags.NonPublic | BindingFlags.Instance|BindingFlags.CreateInstance)
                     ?? attrType.GetField("<IsReadOnly>k__BackingField", BindingFlags.NonPublic | BindingFlags.Instance);
 
-                if (attrs == null || info == null)
+                if (attrs == null || info == null || ReferenceEquals(attrs[attrType], ReadOnlyAttribute.Default))
                     return;
 
                 info.SetValue(attrs[attrType], readOnly);

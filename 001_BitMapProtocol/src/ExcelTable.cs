@@ -49,11 +49,12 @@ namespace BitMap.Protocol {
                 // Missing keys give null here, and the FileName setter then opens no workbook and
                 // leaves the sheet list empty.
                 strFileName = ConfigurationManager.AppSettings[strTableName + "_ExcelFile"];
-                strSheetName = ConfigurationManager.AppSettings[strTableName + "_SheetName"];
+                string storedSheet = ConfigurationManager.AppSettings[strTableName + "_SheetName"];
                 // Goes through the setters so the sheet list is rebuilt and the values are written
-                // back to config; GetSheetList may also overwrite SheetName with the first sheet.
+                // back to config. GetSheetList picks the first sheet, so the stored sheet is set
+                // after it.
                 this.FileName = strFileName;
-                this.SheetName = strSheetName;
+                this.SheetName = storedSheet;
             }
         }
 

@@ -164,7 +164,8 @@ namespace BitMap.Protocol
             set
             {
                 // Clamps to the 1 to 10 range, so "0" becomes 1 and "12" becomes 10. RefreshTable
-                // then resizes the grid tables to match.
+                // then resizes the grid tables to match. Serialize first pulls the grid tables'
+                // edits into the int arrays, which RefreshTable copies back.
                 uint temp = CommonSetting.ToUint(value);
                 if (temp > 10)
                     temp = 10;
@@ -172,6 +173,7 @@ namespace BitMap.Protocol
                     temp = 1;
                 intGasTableRow.BigUint = temp;
 
+                Serialize(Stream.Null);
                 RefreshTable();
             }
         }
@@ -188,7 +190,8 @@ namespace BitMap.Protocol
             }
             set
             {
-                // Clamps to the 1 to 5 range, so "0" becomes 1 and "9" becomes 5.
+                // Clamps to the 1 to 5 range, so "0" becomes 1 and "9" becomes 5. The grid tables'
+                // edits are kept as in GasTableRow.
                 uint temp = CommonSetting.ToUint(value);
                 if (temp > 5)
                     temp = 5;
@@ -196,6 +199,7 @@ namespace BitMap.Protocol
                     temp = 1;
                 intGasTableColumn.BigUint = temp;
 
+                Serialize(Stream.Null);
                 RefreshTable();
             }
         }

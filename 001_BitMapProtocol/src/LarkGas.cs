@@ -1874,7 +1874,8 @@ namespace BitMap.Protocol
             {
                 uint nValue = CommonSetting.ToUint(value);
                 // The row count is clamped to 1 through 20 (MaxRow), then the tables are
-                // refreshed.
+                // refreshed. Serialize first pulls the tables' edits into the raw arrays, which
+                // RefreshTable copies back.
                 if (nValue > MaxRow)
                 {
                     nValue = 20;
@@ -1884,6 +1885,7 @@ namespace BitMap.Protocol
                     nValue = 1;
                 }
                 byTableRowNumber.BigUint = nValue;
+                Serialize(Stream.Null, FileAccess.Write);
                 RefreshTable();
             }
         }
@@ -1901,7 +1903,8 @@ namespace BitMap.Protocol
             set
             {
                 uint nValue = CommonSetting.ToUint(value);
-                // The column count is clamped to 1 through 8 (MaxColumn).
+                // The column count is clamped to 1 through 8 (MaxColumn). The tables' edits are
+                // kept as in TableRowNumber.
                 if (nValue > 8)
                 {
                     nValue = 8;
@@ -1911,6 +1914,7 @@ namespace BitMap.Protocol
                     nValue = 1;
                 }
                 byTableColumnNumber.BigUint = nValue;
+                Serialize(Stream.Null, FileAccess.Write);
                 RefreshTable();
             }
         }

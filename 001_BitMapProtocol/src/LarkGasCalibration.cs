@@ -228,7 +228,7 @@ namespace BitMap.Protocol
                 userCalBitmap = value;
                 // Updating the raw bitmap as well keeps it paired with the decoded form held in
                 // userCalBitmap.
-                byUserCaliBitmap.BigUint2Byte[0] = userCalBitmap.Bitmap;
+                byUserCaliBitmap.BigUint2Byte[3] = userCalBitmap.Bitmap;
                 UserCaliBitmapChanged();
             }
         }

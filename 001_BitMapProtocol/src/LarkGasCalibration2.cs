@@ -231,7 +231,7 @@ namespace BitMap.Protocol
                 // Assigning a new bitmap mirrors its byte into the raw word and then refreshes
                 // which calibration fields the property grid shows.
                 userCalBitmap = value;
-                byUserCaliBitmap.BigUint2Byte[0] = userCalBitmap.Bitmap;
+                byUserCaliBitmap.BigUint2Byte[3] = userCalBitmap.Bitmap;
                 this.UserCaliBitmapChanged();
             }
         }

@@ -126,7 +126,7 @@ namespace BitMap.Protocol
             set
             {
                 userCalBitmap = value;
-                byUserCaliBitmap.BigUint2Byte[0] = userCalBitmap.Bitmap;
+                byUserCaliBitmap.BigUint2Byte[3] = userCalBitmap.Bitmap;
                 UserCaliBitmapChanged();
             }
             get

@@ -623,17 +623,19 @@ namespace BitMap.Protocol
         {
             try
             {
-                FormDataTable dlg = new FormDataTable();
-                Table4Gas config = (Table4Gas)context.Instance;
-                dlg.IsReadOnly = !(config).IsEditable;
-                dlg.Data4PID = config;
-                if (dlg.ShowDialog() == DialogResult.OK)
+                using (FormDataTable dlg = new FormDataTable())
                 {
-                    config = dlg.Data4PID;
-                    // Returns a copy of the array rather than the array Table returned.
-                    int[] datas = new int[((Table4Gas)config).Table.Length];
-                    ((Table4Gas)config).Table.CopyTo(datas, 0);
-                    return datas;
+                    Table4Gas config = (Table4Gas)context.Instance;
+                    dlg.IsReadOnly = !(config).IsEditable;
+                    dlg.Data4PID = config;
+                    if (dlg.ShowDialog() == DialogResult.OK)
+                    {
+                        config = dlg.Data4PID;
+                        // Returns a copy of the array rather than the array Table returned.
+                        int[] datas = new int[((Table4Gas)config).Table.Length];
+                        ((Table4Gas)config).Table.CopyTo(datas, 0);
+                        return datas;
+                    }
                 }
             }
             catch (Exception ex)
@@ -832,6 +834,7 @@ namespace BitMap.Protocol
             {
                 strArr[i] = (string)Properties[i].Value;
             }
+            arrayDialog.Dispose();
             for (int i = 0; i < strArr.Length; i++)
             {
                 // An empty row stores uint.MaxValue. Text that does not parse keeps the old item.

@@ -216,7 +216,10 @@ namespace BitMap.Protocol
 
                     System.Reflection.FieldInfo field = obj.GetType().GetField("browsable", BindingFlags.Instance | BindingFlags.NonPublic);
                     //修改Browsable所关联的特性值
-                    if (collection != null && fieldinfo != null)
+                    // A property with no Browsable attribute of its own gets the shared default
+                    // instance, which every such property uses, so it is left alone.
+                    if (collection != null && fieldinfo != null
+                        && !ReferenceEquals(collection[attrType], BrowsableAttribute.Default))
                     {
                         fieldinfo.SetValue(collection[attrType], visible);
                     }
