@@ -204,7 +204,9 @@ namespace BitMap.Protocol
                         ((Microsoft.Office.Interop.Excel.Range)sheet.Cells[n + 1, j + 1]).Value2 = dataGridView1[j, n].Value;
                     }
                 }
-                excel.Quit();
+                // The filled workbook is shown for the user to keep; Excel stays open after the
+                // references below are released.
+                excel.Visible = true;
             }
             catch (Exception e2)
             {

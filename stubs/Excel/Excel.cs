@@ -16,18 +16,30 @@ namespace Microsoft.Office.Interop.Excel
     {
         private readonly Workbooks workbooks = new Workbooks();
 
-        public bool Visible { get; set; }
+        private bool visible;
+
+        /// <summary>
+        /// No window can be shown here, so making the application visible writes each workbook that
+        /// was never saved to the working directory under its name (Book1.xlsx for the first one
+        /// added), as the user would save what is shown.
+        /// </summary>
+        public bool Visible
+        {
+            get { return visible; }
+            set
+            {
+                visible = value;
+                if (value)
+                    foreach (Workbook book in workbooks.Open.Where(b => b.Path == null))
+                        book.SaveAs(Path.Combine(Directory.GetCurrentDirectory(), book.Name + ".xlsx"));
+            }
+        }
 
         public Workbooks Workbooks { get { return workbooks; } }
 
-        /// <summary>
-        /// Like Excel asking to save on quit, a workbook that was never saved is written to the
-        /// working directory under its name (Book1.xlsx for the first one added).
-        /// </summary>
+        /// <summary>Closes every workbook without saving it: nothing here can ask the user.</summary>
         public void Quit()
         {
-            foreach (Workbook book in workbooks.Open.Where(b => b.Path == null))
-                book.SaveAs(Path.Combine(Directory.GetCurrentDirectory(), book.Name + ".xlsx"));
             workbooks.Open.Clear();
         }
     }
