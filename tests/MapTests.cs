@@ -27,7 +27,7 @@ namespace LanroNo.Tests
             return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + name);
         }
 
-        static bool Browsable(object map, string property)
+        internal static bool Browsable(object map, string property)
         {
             return TypeDescriptor.GetProperties(map)[property].IsBrowsable;
         }

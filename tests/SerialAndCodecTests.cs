@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Text;
@@ -64,7 +63,7 @@ namespace LanroNo.Tests
             // Hiding a property with no Browsable attribute of its own leaves the others shown.
             SerialNumber sn = SerialNumber.ConvertFrom("1010002000011711");
             TypeHelper.SetPropertyAvailability(sn, "HardwareVersion", false);
-            bool othersShown = TypeDescriptor.GetProperties(sn)["FirmwareVersion"].IsBrowsable;
+            bool othersShown = MapTests.Browsable(sn, "FirmwareVersion");
             TypeHelper.SetPropertyAvailability(sn, "HardwareVersion", true);
             Assert.True(othersShown);
         }

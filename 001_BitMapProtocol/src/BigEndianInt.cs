@@ -103,12 +103,10 @@ namespace BitMap.Protocol {
         }
         public void Deserialize2(Stream fs)
         {
-            ReadBytes(fs);
-            // As in Deserialize, a reversed copy is decoded and chData keeps the big-endian bytes.
-            byte[] chDatatmp = (byte[])chData.Clone();
-            Array.Reverse(chDatatmp);
-            intData = BitConverter.ToInt32(chDatatmp, 0);
-            uintData = (uint)intData;
+            // Reads as Deserialize does, so chData keeps the big-endian bytes, and takes the same
+            // bits as signed.
+            Deserialize(fs);
+            intData = (int)uintData;
         }
 
         /// <summary>
