@@ -1,6 +1,5 @@
 using System;
 using log4net;
-using log4net.Config;
 
 namespace LanroNo.Logger
 {
