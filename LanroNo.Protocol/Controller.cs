@@ -47,7 +47,7 @@ namespace LanroNo.Protocol
         /// 84, 48 fill 96, 84 fill 168, and 1 fills 2.
         /// </summary>
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        struct ResponseFunc04A
+        struct ResponseFunc04Header
         {
             public byte numberOfBytes;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64), Endian(Endianness.Little)]
@@ -55,7 +55,7 @@ namespace LanroNo.Protocol
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        struct ResponseFunc04B
+        struct ResponseFunc04Gas
         {
             public byte numberOfBytes;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 84), Endian(Endianness.Little)]
@@ -63,7 +63,7 @@ namespace LanroNo.Protocol
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        struct ResponseFunc04C
+        struct ResponseFunc04Datalog
         {
             public byte numberOfBytes;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 96), Endian(Endianness.Little)]
@@ -71,7 +71,7 @@ namespace LanroNo.Protocol
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        struct ResponseFunc04D
+        struct ResponseFunc04Calibration
         {
             public byte numberOfBytes;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 168), Endian(Endianness.Little)]
@@ -79,7 +79,7 @@ namespace LanroNo.Protocol
         }
 
         [StructLayout(LayoutKind.Sequential, Pack = 1)]
-        struct ResponseFunc04E
+        struct ResponseFunc04Status
         {
             public byte numberOfBytes;
             [MarshalAs(UnmanagedType.ByValArray, SizeConst = 2), Endian(Endianness.Little)]
@@ -116,18 +116,16 @@ namespace LanroNo.Protocol
             // be changed while it is open; the next Start reopens it.
             set
             {
-                SerialPort sp = value;
-
                 if (serialdevice.IsOpen)
                 {
                     serialdevice.Close();
                 }
 
-                serialdevice.PortName = sp.PortName;
-                serialdevice.BaudRate = sp.BaudRate;
-                serialdevice.DataBits = sp.DataBits;
-                serialdevice.Parity = sp.Parity;
-                serialdevice.StopBits = sp.StopBits;
+                serialdevice.PortName = value.PortName;
+                serialdevice.BaudRate = value.BaudRate;
+                serialdevice.DataBits = value.DataBits;
+                serialdevice.Parity = value.Parity;
+                serialdevice.StopBits = value.StopBits;
             }
         }
 
@@ -258,18 +256,18 @@ namespace LanroNo.Protocol
             {
                 request.firstRegisterAddress = 0x0500;
                 request.numberOfRegisters = 48;
-                var response = session.SendRequest<ResponseFunc04C>(0x04, request);
+                var response = session.SendRequest<ResponseFunc04Datalog>(0x04, request);
                 if(response == null)
                 {
                      throw new Exception("No Response");
                 }
-                ResponseFunc04C m_response = response.Data;
+                ResponseFunc04Datalog reply = response.Data;
 
                 Datalog datalog = new Datalog();
                 // This uses the same wrapped index as the session address, so the reading is
                 // tagged with the device actually asked, except in simulator mode.
                 datalog.Address = iAddress[index];
-                datalog.Decoding(m_response.value);
+                datalog.Decoding(reply.value);
 
                 DatalogReceivedEvent(datalog);
             }
@@ -446,7 +444,7 @@ namespace LanroNo.Protocol
         public void AcquireSensor(int[] iAddress)
         {
             Start();
-            SerialStream serialstream = new LanroNo.Modbus.Streams.SerialStream(this.serialdevice);
+            SerialStream serialstream = new SerialStream(this.serialdevice);
             serialstream.ReadTimeout = SessionTimeout;
 
             for (int i = 0; i < iAddress.Length; i++)
@@ -459,19 +457,19 @@ namespace LanroNo.Protocol
                 {
                     request.firstRegisterAddress = 0x0000;
                     request.numberOfRegisters = 32;
-                    var response = session.SendRequest<ResponseFunc04A>(0x04, request);
+                    var response = session.SendRequest<ResponseFunc04Header>(0x04, request);
                     if(response == null)
                     {
                         throw new Exception("No Response");
                     }
-                    var m_response = response.Data;
+                    var reply = response.Data;
 
                     LarkMain larkMain = new LarkMain(false) { IsModbusDevice = true };
                     using (MemoryStream ms = new MemoryStream())
                     {
                         // Only numberOfBytes bytes from the device are deserialized, not the full
                         // fixed buffer, so a short reply gives a short stream.
-                        ms.Write(m_response.value, 0, m_response.numberOfBytes);
+                        ms.Write(reply.value, 0, reply.numberOfBytes);
                         ms.Seek(0, SeekOrigin.Begin);
                         larkMain.Serialize(ms, FileAccess.Read);
                     }
@@ -504,23 +502,23 @@ namespace LanroNo.Protocol
 
             int iAddress = GetAddressFromSN(serialNumber);
             ModbusRtuSession session =
-                new ModbusRtuSession(new ModbusProtocolImpl(new LanroNo.Modbus.Streams.SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
+                new ModbusRtuSession(new ModbusProtocolImpl(new SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
 
             RequestFunc04 request = new RequestFunc04();
             try
             {
                 request.firstRegisterAddress = 0x0000;
                 request.numberOfRegisters = 32;
-                var response = session.SendRequest<ResponseFunc04A>(0x04, request);
+                var response = session.SendRequest<ResponseFunc04Header>(0x04, request);
                 if(response == null)
                 {
                      throw new Exception("No Response");
                 }
-                var m_response = response.Data;
+                var reply = response.Data;
 
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    ms.Write(m_response.value, 0, m_response.numberOfBytes);
+                    ms.Write(reply.value, 0, reply.numberOfBytes);
                     ms.Seek(0, SeekOrigin.Begin);
                     larkMain.IsModbusDevice = true;
                     larkMain.Serialize(ms, FileAccess.Read);
@@ -543,15 +541,15 @@ namespace LanroNo.Protocol
                 {
                     request.firstRegisterAddress = 0x0100;
                     request.numberOfRegisters = 42;
-                    var response = session.SendRequest<ResponseFunc04B>(0x04, request);
+                    var response = session.SendRequest<ResponseFunc04Gas>(0x04, request);
                     if(response == null)
                     {
                          throw new Exception("No Response");
                     }
-                    var m_response = response.Data;
+                    var reply = response.Data;
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        ms.Write(m_response.value, 0, m_response.numberOfBytes);
+                        ms.Write(reply.value, 0, reply.numberOfBytes);
                         ms.Seek(0, SeekOrigin.Begin);
                         larkMain.Gas1.Serialize(ms, FileAccess.Read);
                     }
@@ -570,15 +568,15 @@ namespace LanroNo.Protocol
                 {
                     request.firstRegisterAddress = 0x0200;
                     request.numberOfRegisters = 42;
-                    var response = session.SendRequest<ResponseFunc04B>(0x04, request);
+                    var response = session.SendRequest<ResponseFunc04Gas>(0x04, request);
                     if(response == null)
                     {
                          throw new Exception("No Response");
                     }
-                    var m_response =  response.Data;
+                    var reply =  response.Data;
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        ms.Write(m_response.value, 0, m_response.numberOfBytes);
+                        ms.Write(reply.value, 0, reply.numberOfBytes);
                         ms.Seek(0, SeekOrigin.Begin);
                         larkMain.Gas2.Serialize(ms, FileAccess.Read);
                     }
@@ -597,15 +595,15 @@ namespace LanroNo.Protocol
                 {
                     request.firstRegisterAddress = 0x0300;
                     request.numberOfRegisters = 42;
-                    var response = session.SendRequest<ResponseFunc04B>(0x04, request);
+                    var response = session.SendRequest<ResponseFunc04Gas>(0x04, request);
                     if(response == null)
                     {
                          throw new Exception("No Response");
                     }
-                    var m_response =  response.Data;
+                    var reply =  response.Data;
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        ms.Write(m_response.value, 0, m_response.numberOfBytes);
+                        ms.Write(reply.value, 0, reply.numberOfBytes);
                         ms.Seek(0, SeekOrigin.Begin);
                         larkMain.Gas3.Serialize(ms, FileAccess.Read);
                     }
@@ -624,15 +622,15 @@ namespace LanroNo.Protocol
                 {
                     request.firstRegisterAddress = 0x0400;
                     request.numberOfRegisters = 42;
-                    var response = session.SendRequest<ResponseFunc04B>(0x04, request);
+                    var response = session.SendRequest<ResponseFunc04Gas>(0x04, request);
                     if(response == null)
                     {
                          throw new Exception("No Response");
                     }
-                    var m_response =  response.Data;
+                    var reply =  response.Data;
                     using (MemoryStream ms = new MemoryStream())
                     {
-                        ms.Write(m_response.value, 0, m_response.numberOfBytes);
+                        ms.Write(reply.value, 0, reply.numberOfBytes);
                         ms.Seek(0, SeekOrigin.Begin);
                         larkMain.Gas4.Serialize(ms, FileAccess.Read);
                     }
@@ -652,7 +650,7 @@ namespace LanroNo.Protocol
 
             int iAddress = GetAddressFromSN(serialNumber);
             ModbusRtuSession session =
-                new ModbusRtuSession(new ModbusProtocolImpl(new LanroNo.Modbus.Streams.SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
+                new ModbusRtuSession(new ModbusProtocolImpl(new SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
 
             RequestFunc04 request = new RequestFunc04();
             try
@@ -660,15 +658,15 @@ namespace LanroNo.Protocol
                 //Function code 04 CH1
                 request.firstRegisterAddress = 0x012A;
                 request.numberOfRegisters = 84;
-                var response = session.SendRequest<ResponseFunc04D>(0x04, request);
+                var response = session.SendRequest<ResponseFunc04Calibration>(0x04, request);
                 if(response == null)
                 {
                      throw new Exception("No Response");
                 }
-                var m_response =  response.Data;
+                var reply =  response.Data;
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    ms.Write(m_response.value, 0, m_response.numberOfBytes);
+                    ms.Write(reply.value, 0, reply.numberOfBytes);
                     ms.Seek(0, SeekOrigin.Begin);
                     larkCalibration.Gas1.Serialize(ms, FileAccess.Read);
                 }
@@ -684,15 +682,15 @@ namespace LanroNo.Protocol
                 //Function code 04 CH2
                 request.firstRegisterAddress = 0x022A;
                 request.numberOfRegisters = 84;
-                var response = session.SendRequest<ResponseFunc04D>(0x04, request);
+                var response = session.SendRequest<ResponseFunc04Calibration>(0x04, request);
                 if(response == null)
                 {
                      throw new Exception("No Response");
                 }
-                var m_response =  response.Data;
+                var reply =  response.Data;
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    ms.Write(m_response.value, 0, m_response.numberOfBytes);
+                    ms.Write(reply.value, 0, reply.numberOfBytes);
                     ms.Seek(0, SeekOrigin.Begin);
                     larkCalibration.Gas2.Serialize(ms, FileAccess.Read);
                 }
@@ -708,15 +706,15 @@ namespace LanroNo.Protocol
                 //Function code 04 CH3
                 request.firstRegisterAddress = 0x032A;
                 request.numberOfRegisters = 84;
-                var response = session.SendRequest<ResponseFunc04D>(0x04, request);
+                var response = session.SendRequest<ResponseFunc04Calibration>(0x04, request);
                 if(response == null)
                 {
                      throw new Exception("No Response");
                 }
-                var m_response =  response.Data;
+                var reply =  response.Data;
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    ms.Write(m_response.value, 0, m_response.numberOfBytes);
+                    ms.Write(reply.value, 0, reply.numberOfBytes);
                     ms.Seek(0, SeekOrigin.Begin);
                     larkCalibration.Gas3.Serialize(ms, FileAccess.Read);
                 }
@@ -732,15 +730,15 @@ namespace LanroNo.Protocol
                 //Function code 04 CH4
                 request.firstRegisterAddress = 0x042A;
                 request.numberOfRegisters = 84;
-                var response = session.SendRequest<ResponseFunc04D>(0x04, request);
+                var response = session.SendRequest<ResponseFunc04Calibration>(0x04, request);
                 if(response == null)
                 {
                      throw new Exception("No Response");
                 }
-                var m_response =  response.Data;
+                var reply =  response.Data;
                 using (MemoryStream ms = new MemoryStream())
                 {
-                    ms.Write(m_response.value, 0, m_response.numberOfBytes);
+                    ms.Write(reply.value, 0, reply.numberOfBytes);
                     ms.Seek(0, SeekOrigin.Begin);
                     larkCalibration.Gas4.Serialize(ms, FileAccess.Read);
                 }
@@ -758,7 +756,7 @@ namespace LanroNo.Protocol
 
             int iAddress = GetAddressFromSN(serialNumber);
             ModbusRtuSession session =
-                new ModbusRtuSession(new ModbusProtocolImpl(new LanroNo.Modbus.Streams.SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
+                new ModbusRtuSession(new ModbusProtocolImpl(new SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
 
             RequestFunc06 request = new RequestFunc06();
             for (int i = 0; i < gasSelection.Length; i++)
@@ -776,7 +774,7 @@ namespace LanroNo.Protocol
                         {
                              throw new Exception("No Response");
                         }
-                        ResponseFunc06 m_response = response.Data;
+                        ResponseFunc06 reply = response.Data;
                     LogHelper.WriteLog(this.GetType(), String.Format("Restored Sensor {0} Gas {1} Factory Calibration", serialNumber, 1 + i));
                     }
                     catch (Exception ex)
@@ -790,18 +788,18 @@ namespace LanroNo.Protocol
                 RequestFunc04 request2 = new RequestFunc04();
                 request2.firstRegisterAddress = 0x0609;
                 request2.numberOfRegisters = 1;
-                var response = session.SendRequest<ResponseFunc04E>(0x04, request2);
+                var response = session.SendRequest<ResponseFunc04Status>(0x04, request2);
                 if(response == null)
                 {
                      throw new Exception("No Response");
                 }
                 if (response != null)
                 {
-                    ResponseFunc04E m_response = response.Data;
+                    ResponseFunc04Status reply = response.Data;
                     // The status word comes back high byte first; only the low byte holds the
                     // per-gas flags, one bit per gas. The result array must hold at least four
                     // entries.
-                    UserCalBitmap userCalBitmap = new UserCalBitmap(m_response.value[1]);
+                    UserCalBitmap userCalBitmap = new UserCalBitmap(reply.value[1]);
                     result[0] = userCalBitmap.Bit00;
                     result[1] = userCalBitmap.Bit01;
                     result[2] = userCalBitmap.Bit02;
@@ -820,7 +818,7 @@ namespace LanroNo.Protocol
 
             int iAddress = GetAddressFromSN(serialNumber);
             ModbusRtuSession session =
-                new ModbusRtuSession(new ModbusProtocolImpl(new LanroNo.Modbus.Streams.SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
+                new ModbusRtuSession(new ModbusProtocolImpl(new SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
             
             RequestFunc06 request = new RequestFunc06();
             for (int i = 0; i < gasSelection.Length; i++)
@@ -838,7 +836,7 @@ namespace LanroNo.Protocol
                         {
                              throw new Exception("No Response");
                         }
-                        ResponseFunc06 m_response = response.Data;
+                        ResponseFunc06 reply = response.Data;
                         LogHelper.WriteLog(this.GetType(), String.Format("Zero Calibrate Sensor {0} Gas {1}", serialNumber, 1 + i));
                     }
                     catch (Exception ex)
@@ -851,18 +849,17 @@ namespace LanroNo.Protocol
                             RequestFunc04 request1 = new RequestFunc04();
                             request1.firstRegisterAddress = (ushort)(0x0600 + i);
                             request1.numberOfRegisters = 1;
-                            var response = session.SendRequest<ResponseFunc04E>(0x04, request1);
+                            var response = session.SendRequest<ResponseFunc04Status>(0x04, request1);
                            if(response == null)
                             {
                                  throw new Exception("No Response");
                             }
-                            ResponseFunc04E m_response = response.Data;
+                            ResponseFunc04Status reply = response.Data;
                             // The two reply bytes are joined high byte first. Example: 0x01, 0x2C
                             // gives 300. The status is read even when the command write failed.
-                            ushort nonrel = (ushort)(m_response.value[0] * 256);
-                            ushort load = m_response.value[1];
-                            int id = nonrel + load;
-                            result[i] = (ushort)(id);
+                            ushort high = (ushort)(reply.value[0] * 256);
+                            ushort low = reply.value[1];
+                            result[i] = (ushort)(high + low);
                         }
                         catch (Exception ex)
                         {
@@ -880,7 +877,7 @@ namespace LanroNo.Protocol
 
             int iAddress = GetAddressFromSN(serialNumber);
             ModbusRtuSession session =
-                new ModbusRtuSession(new ModbusProtocolImpl(new LanroNo.Modbus.Streams.SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
+                new ModbusRtuSession(new ModbusProtocolImpl(new SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
             
             RequestFunc04 request1 = new RequestFunc04();
             RequestFunc10 request2 = new RequestFunc10();
@@ -907,7 +904,7 @@ namespace LanroNo.Protocol
                         {
                              throw new Exception("No Response");
                         }
-                        ResponseFunc10 m_response = response.Data;
+                        ResponseFunc10 reply = response.Data;
                     }
                     catch (Exception ex)
                     {
@@ -920,16 +917,15 @@ namespace LanroNo.Protocol
                             // the same way, high byte first.
                             request1.firstRegisterAddress = (ushort)(0x0604 + i);
                             request1.numberOfRegisters = 1;
-                            var response2 = session.SendRequest<ResponseFunc04E>(0x04, request1);
+                            var response2 = session.SendRequest<ResponseFunc04Status>(0x04, request1);
                            if(response2 == null)
                             {
                                  throw new Exception("No Response");
                             }
-                            ResponseFunc04E m_response = response2.Data;
-                            ushort nonrel = (ushort)(m_response.value[0] * 256);
-                            ushort load = m_response.value[1];
-                            int id = nonrel + load;
-                            result[i] = (ushort)(id);
+                            ResponseFunc04Status reply = response2.Data;
+                            ushort high = (ushort)(reply.value[0] * 256);
+                            ushort low = reply.value[1];
+                            result[i] = (ushort)(high + low);
                         }
                         catch (Exception ex)
                         {
@@ -946,7 +942,7 @@ namespace LanroNo.Protocol
 
             int iAddress = GetAddressFromSN(serialNumber);
             ModbusRtuSession session =
-                new ModbusRtuSession(new ModbusProtocolImpl(new LanroNo.Modbus.Streams.SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
+                new ModbusRtuSession(new ModbusProtocolImpl(new SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
             
             RequestFunc06 request = new RequestFunc06();
             for (int i = 0; i < gasSelection.Length; i++)
@@ -968,7 +964,7 @@ namespace LanroNo.Protocol
                         {
                              throw new Exception("No Response");
                         }
-                        ResponseFunc06 m_response = response.Data;
+                        ResponseFunc06 reply = response.Data;
                     LogHelper.WriteLog(this.GetType(), String.Format("Overwriting Sensor {0} Gas {1} Calibration Data...", serialNumber, 1 + i));
                     }
                     catch (Exception ex)
@@ -984,15 +980,15 @@ namespace LanroNo.Protocol
                 RequestFunc04 request3 = new RequestFunc04();
                 request3.firstRegisterAddress = 0x0608;
                 request3.numberOfRegisters = 1;
-                var response = session.SendRequest<ResponseFunc04E>(0x04, request3);
+                var response = session.SendRequest<ResponseFunc04Status>(0x04, request3);
                 if(response == null)
                 {
                      throw new Exception("No Response");
                 }
-                ResponseFunc04E m_response = response.Data;
+                ResponseFunc04Status reply = response.Data;
                 // Applied-calibration flags come from register 0x0608, low byte, one bit per gas,
                 // the same way the restore flags come from 0x0609.
-                UserCalBitmap ucb = new UserCalBitmap(m_response.value[1]);
+                UserCalBitmap ucb = new UserCalBitmap(reply.value[1]);
                 result[0] = ucb.Bit00;
                 result[1] = ucb.Bit01;
                 result[2] = ucb.Bit02;
@@ -1009,7 +1005,7 @@ namespace LanroNo.Protocol
             Start();
 
             ModbusRtuSession session =
-                new ModbusRtuSession(new ModbusProtocolImpl(new LanroNo.Modbus.Streams.SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
+                new ModbusRtuSession(new ModbusProtocolImpl(new SerialStream(serialdevice) { ReadTimeout = SessionTimeout }), iAddress);
 
             RequestFunc06 request = new RequestFunc06();
             try
@@ -1022,12 +1018,12 @@ namespace LanroNo.Protocol
                 {
                      throw new Exception("No Response");
                 }
-                ResponseFunc06 m_res = response.Data;
+                ResponseFunc06 reply = response.Data;
 
                 LogHelper.WriteLog(this.GetType(), bOn ? "Heat On" : "Heat Off");
                 // A single-register write is confirmed only when the device echoes back the same
                 // register and value.
-                return m_res.RegisterAddress == request.registerAddress && m_res.value == request.value;
+                return reply.RegisterAddress == request.registerAddress && reply.value == request.value;
             }
             catch (Exception ex)
             {
