@@ -21,15 +21,15 @@ namespace LanroNo.DataModel
         /// Keeps the caller's DataSet by reference, so the tables saved are the live tables the
         /// caller keeps filling.
         /// </summary>
-        public AutoSaveThread(ref DataSet ds, int instnum)
+        public AutoSaveThread(ref DataSet ds, int instanceNumber)
         {
             this.datasetToSave = ds;
-            this.instanceNumber = instnum;
+            this.instanceNumber = instanceNumber;
 
             this.connection = null;
             // One database file per instance number, so several instances can autosave side by
             // side in the application directory.
-            this.dbfilename = AppDomain.CurrentDomain.BaseDirectory + string.Format("\\autosave-Instance{0}.db",this.instanceNumber); ;
+            this.dbfilename = AppDomain.CurrentDomain.BaseDirectory + string.Format("\\autosave-Instance{0}.db",this.instanceNumber);
         }
 
         /// <summary>
@@ -45,7 +45,7 @@ namespace LanroNo.DataModel
                 RenameOldAutoSaveFileAndCreateNewOne(this.dbfilename);
 
                 SQLiteConnectionStringBuilder cnnstr = new SQLiteConnectionStringBuilder();
-                cnnstr.DataSource = string.Format("{0}", this.dbfilename);
+                cnnstr.DataSource = this.dbfilename;
                 cnnstr.Password = string.Empty;
                 this.connection = new SQLiteConnection(cnnstr.ToString());
                 this.connection.Open();

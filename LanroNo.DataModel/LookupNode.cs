@@ -9,7 +9,7 @@ namespace LanroNo.DataModel
         /// <summary>
         /// Lookup cells default to all-ones, while concentrations default to zero.
         /// </summary>
-        public static LookupNode DefaultLookupNode = new LookupNode(0xffffffff);
+        public static LookupNode DefaultLookupNode = new LookupNode(uint.MaxValue);
         public static LookupNode DefaultConcentrationNode = new LookupNode(0x0);
 
         public LookupNode()
@@ -43,11 +43,10 @@ namespace LanroNo.DataModel
         /// </summary>
         public byte[] ToBytes()
         {
-            byte[] ret = { (byte)(Value / 256 / 256 / 256),
+            return new byte[] { (byte)(Value / 256 / 256 / 256),
                            (byte)(Value  / 256 / 256 % 256),
                            (byte)(Value / 256  % 256),
                            (byte)(Value  % 256)};
-            return ret;
         }
 
         public override string ToString()

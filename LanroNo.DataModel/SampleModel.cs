@@ -26,9 +26,9 @@ namespace LanroNo.DataModel
         public SampleModel()
         {
             // Single-row tables hold the 8 temperature set points shared by all gases.
-            DAQChamberTempLookupTable = new LookupTableAbstract(TEMPNUMBER, 1, 0xffffffff);
-            DetectorTempLookupTable = new LookupTableAbstract(TEMPNUMBER, 1, 0xffffffff);
-            LampTempLookupTable = new LookupTableAbstract(TEMPNUMBER, 1, 0xffffffff);
+            DAQChamberTempLookupTable = new LookupTableAbstract(TEMPNUMBER, 1, uint.MaxValue);
+            DetectorTempLookupTable = new LookupTableAbstract(TEMPNUMBER, 1, uint.MaxValue);
+            LampTempLookupTable = new LookupTableAbstract(TEMPNUMBER, 1, uint.MaxValue);
             ConcentrationVector = new LookupTableAbstract[MaxGas];
             DetLookupTable = new LookupTableAbstract[MaxGas];
             RefLookupTable = new LookupTableAbstract[MaxGas];
@@ -36,11 +36,11 @@ namespace LanroNo.DataModel
             BLookupTable = new LookupTableAbstract[MaxGas];
             for (int i = 0;i<MaxGas;++i)
 			{
-                ConcentrationVector[i] = new LookupTableAbstract(1, CONCENTRATIONNUMBER, 0xffffffff);
-                DetLookupTable[i] = new LookupTableAbstract(TEMPNUMBER, CONCENTRATIONNUMBER, 0xffffffff);                
-                RefLookupTable[i] = new LookupTableAbstract(TEMPNUMBER, CONCENTRATIONNUMBER, 0xffffffff);
-                B0LookupTable[i] = new LookupTableAbstract(TEMPNUMBER, 1, 0xffffffff);
-                BLookupTable[i] = new LookupTableAbstract(TEMPNUMBER, CONCENTRATIONNUMBER, 0xffffffff);
+                ConcentrationVector[i] = new LookupTableAbstract(1, CONCENTRATIONNUMBER, uint.MaxValue);
+                DetLookupTable[i] = new LookupTableAbstract(TEMPNUMBER, CONCENTRATIONNUMBER, uint.MaxValue);                
+                RefLookupTable[i] = new LookupTableAbstract(TEMPNUMBER, CONCENTRATIONNUMBER, uint.MaxValue);
+                B0LookupTable[i] = new LookupTableAbstract(TEMPNUMBER, 1, uint.MaxValue);
+                BLookupTable[i] = new LookupTableAbstract(TEMPNUMBER, CONCENTRATIONNUMBER, uint.MaxValue);
             }			 
         }
 

@@ -38,16 +38,16 @@ namespace LanroNo.DataModel
         public uint BAverage { get { return (uint)(1000000UL * detAverage / refAverage); } }
         public uint Duration { get; set; }
 
-        bool switcher;
+        bool finished;
 
         public event SampleFinishingEventHandler SampleFinishingEvent;
-        public bool IsFinished { get { return switcher; } }
+        public bool IsFinished { get { return finished; } }
 
-        public SampleResult(string snf, string gasIndex,uint temporature001k, uint concentrationPPM)
+        public SampleResult(string serialNumber, string gasIndex,uint temporature001k, uint concentrationPPM)
         {
-            switcher = false;
+            finished = false;
             counter = 0;
-            serialNumber = snf;
+            this.serialNumber = serialNumber;
             Duration = 15;
             ConcentrationPPM = concentrationPPM;
             ChamberTemporature001K = temporature001k;
@@ -56,13 +56,13 @@ namespace LanroNo.DataModel
             // and invoking it never hits null.
             SampleFinishingEvent += delegate(uint det, uint iRef)
             {
-                switcher = true;
+                finished = true;
             };
         }
 
         public void CountNewSet(uint det, uint refDet,uint detTemp, uint lampTemp)
         {
-            if (!switcher)
+            if (!finished)
             {
                 // Incremental mean with integer truncation each step; detAverage*counter overflows
                 // uint for large readings.

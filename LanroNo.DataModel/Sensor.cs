@@ -10,9 +10,9 @@ namespace LanroNo.DataModel
         public SampleModel SampleModel;
         public string serialNumber;
 
-        public Sensor(string snf)
+        public Sensor(string serialNumber)
         {
-            this.serialNumber = snf;
+            this.serialNumber = serialNumber;
             SampleModel = new SampleModel();
         }
 

@@ -44,8 +44,7 @@ namespace LanroNo.DataModel
         /// </summary>
         public byte[] ToBytes()
         {
-            byte[] ret = { (byte)( Value / 256) , (byte)( Value % 256)};
-            return ret;
+            return new byte[] { (byte)( Value / 256) , (byte)( Value % 256)};
         }
 
         public override string ToString()
