@@ -24,8 +24,7 @@ namespace BitMap.Protocol {
         /// BitConverter uses the machine's byte order, which is little-endian on x86.
         /// </summary>
         private BigEndianInt(uint iData ) {
-            byte[] chDatatmp = BitConverter.GetBytes(iData);
-			chData=chDatatmp;
+            chData = BitConverter.GetBytes(iData);
             uintData = iData;
         }
 
@@ -54,7 +53,7 @@ namespace BitMap.Protocol {
             }
         }
 
-        public int Signal {
+        public int BigInt {
             get {
                 // Only set by Deserialize2.
                 return intData;
@@ -78,7 +77,7 @@ namespace BitMap.Protocol {
         /// <param name="sw"></param>
         public void WriteToStream(StreamWriter sw)
         {
-            sw.WriteLine("BitMap - {0}",this.ToString());
+            sw.WriteLine(ConstSetting.DUMPLINE, this.ToString());
         }
 
         public void WriteToXML(System.Xml.XmlWriter writer)

@@ -129,7 +129,7 @@ namespace BitMap.Protocol
         /// </summary>
         public static string TempToString(ushort wTemp)
         {
-            return wTemp == 0xFFFF ? "" : (((float)wTemp / (float)10) - 100f).ToString("F1");
+            return wTemp == 0xFFFF ? "" : (((float)wTemp / 10) - 100f).ToString("F1");
         }
 
         /// <summary>

@@ -254,8 +254,7 @@ namespace BitMap.Protocol {
         public object GetCellValue(int row, int col)
         {
             Excel.Range xRange = (Excel.Range)xSheet.Cells[row, col];
-            object value = xRange.Value2;
-            return value;
+            return xRange.Value2;
         }
 
         /// <summary>
@@ -323,7 +322,7 @@ namespace BitMap.Protocol {
 
         #endregion
 
-        #region Json Pro
+        #region Property order
 
         public override PropertyDescriptorCollection GetProperties(Attribute[] attributes)
         {

@@ -87,19 +87,19 @@ namespace BitMap.Protocol
                     // The data is stored row by row. With wColumn = 4, row 2, column 1 maps to k =
                     // 1 + 2 * 4 = 9.
                     int k = n + j * table4Gas.wColumn;
-                    int num = table4Gas.iTableData[k];
+                    int data = table4Gas.iTableData[k];
                     if (!table4Gas.IsSigned)
                     {
                         // The stored int's bits are read as unsigned, so -1 shows as 4294967295.
                         // UInt32.MaxValue is the "no value" marker and is shown as an empty cell.
-                        uint num2 = BitConverter.ToUInt32(BitConverter.GetBytes(num), 0);//转成unsigned
-                        dataGridView1[n, j].Value = num2 == UInt32.MaxValue ? null : num2.ToString();
+                        uint unsignedData = BitConverter.ToUInt32(BitConverter.GetBytes(data), 0);//转成unsigned
+                        dataGridView1[n, j].Value = unsignedData == UInt32.MaxValue ? null : unsignedData.ToString();
                     }
                     else
                     {
                         // In signed tables Int32.MaxValue is the "no value" marker and is shown as
                         // an empty cell.
-                        dataGridView1[n, j].Value = num == Int32.MaxValue ? null : num.ToString();
+                        dataGridView1[n, j].Value = data == Int32.MaxValue ? null : data.ToString();
                     }
                 }
             }
@@ -236,24 +236,24 @@ namespace BitMap.Protocol
         /// </summary>
         private void buttonImport_Click(object sender, EventArgs e)
         {
-            int num = 0;
-            int num2 = 0;
+            int columns = 0;
+            int rows = 0;
             if (table4Gas != null)
             {
-                num = table4Gas.wColumn;
-                num2 = table4Gas.wRow;
+                columns = table4Gas.wColumn;
+                rows = table4Gas.wRow;
             }
             // Import needs a sheet chosen in the settings panel and a grid that matches the
             // table's size.
-            if (table.SheetName == null || dataGridView1.Columns.Count != num || dataGridView1.Rows.Count != num2)
+            if (table.SheetName == null || dataGridView1.Columns.Count != columns || dataGridView1.Rows.Count != rows)
             {
                 return;
             }
             try
             {
-                for (int j = 0; j < num; j++)
+                for (int j = 0; j < columns; j++)
                 {
-                    for (int n = 0; n < num2; n++)
+                    for (int n = 0; n < rows; n++)
                     {
                         // The grid cell (j, n) is read from the spreadsheet at the chosen start
                         // row and column, offset by n rows and j columns.

@@ -317,7 +317,7 @@ namespace BitMap.Protocol
 
         public void WriteToStream(StreamWriter sw)
         {
-            sw.WriteLine("BitMap - {0}", this.ToString());
+            sw.WriteLine(ConstSetting.DUMPLINE, this.ToString());
         }
 
         public void WriteToXML(XmlWriter writer)

@@ -11,14 +11,12 @@ using System.Drawing.Design;
 using System.ComponentModel.Design.Serialization;
 using System.ComponentModel.Design;
 using System.Drawing;
-using System.ComponentModel.Design;
-using System.Windows.Forms;
 
 namespace BitMap.Protocol
 {
     [TypeConverter(typeof(LarkGasConverter))]
     [Serializable()]
-    public class LarkGas : MyCustomTypeDescriptor, BitMap.Protocol.IBitMapWriter
+    public class LarkGas : MyCustomTypeDescriptor, IBitMapWriter
     {
         const uint MaxColumn = 8;
         const uint MaxRow = 20;
@@ -31,7 +29,7 @@ namespace BitMap.Protocol
         byte[] byMapVersion = new byte[4];
         BigEndianInt bySensorID = new BigEndianInt();
         byte[] bySerialNumber = new byte[16];
-        BigEndianInt byGasInex = new BigEndianInt();
+        BigEndianInt byGasIndex = new BigEndianInt();
         BigEndianInt bySensorSubID = new BigEndianInt();
         byte[] byGasName = new byte[12];
         BigEndianInt byRange1 = new BigEndianInt();
@@ -131,7 +129,7 @@ namespace BitMap.Protocol
                 bySensorID.Deserialize(stream);
                 reader.Read(bySerialNumber, 0, bySerialNumber.Length);
                 sensorSN = SerialNumber.ConvertFrom(CommonSetting.BytesToString(bySerialNumber));
-                byGasInex.Deserialize(stream);
+                byGasIndex.Deserialize(stream);
                 bySensorSubID.Deserialize(stream);
                 reader.Read(byGasName, 0, byGasName.Length);
                 byRange1.Deserialize(stream);
@@ -436,7 +434,7 @@ namespace BitMap.Protocol
                 writer.Write(byMapVersion);
                 bySensorID.Serialize(stream);
                 writer.Write(bySerialNumber);
-                byGasInex.Serialize(stream);
+                byGasIndex.Serialize(stream);
                 bySensorSubID.Serialize(stream);
                 writer.Write(byGasName);
                 byRange1.Serialize(stream);
@@ -954,9 +952,9 @@ namespace BitMap.Protocol
         void NewLarkGas()
         {
             MemoryStream ms = new MemoryStream();
-            for (int i = 1; i < 10240; i++)
+            for (int i = 1; i < ConstSetting.SensorMapSize * 10; i++)
             {
-                ms.WriteByte((byte)0xFF);
+                ms.WriteByte(0xFF);
             }
             ms.Seek(0, SeekOrigin.Begin);
             Serialize(ms, FileAccess.Read);
@@ -1127,11 +1125,11 @@ namespace BitMap.Protocol
         {
             get
             {
-                return CommonSetting.MyToString(byGasInex.BigUint);
+                return CommonSetting.MyToString(byGasIndex.BigUint);
             }
             set
             {
-                byGasInex.BigUint = CommonSetting.ToUint(value);
+                byGasIndex.BigUint = CommonSetting.ToUint(value);
                 // The gas number is part of every table name, so the tables are refreshed.
                 RefreshTable();
             }
@@ -2730,7 +2728,7 @@ namespace BitMap.Protocol
 
         public void WriteToStream(StreamWriter sw)
         {
-            sw.WriteLine("BitMap - {0}", this.ToString());
+            sw.WriteLine(ConstSetting.DUMPLINE, this.ToString());
         }
 
         public void WriteToXML(XmlWriter writer)

@@ -148,7 +148,7 @@ namespace BitMap.Protocol
             MemoryStream stream = new MemoryStream();
             // Fills a blank image with 0xFF so a new object gets the same all-ones values an
             // erased device memory would give, through the same read path as a real file.
-            for (int i = 1; i < 0x2800; i++)
+            for (int i = 1; i < ConstSetting.SensorMapSize * 10; i++)
             {
                 stream.WriteByte(0xFF);
             }
@@ -349,7 +349,7 @@ namespace BitMap.Protocol
 
         public void WriteToStream(StreamWriter sw)
         {
-            sw.WriteLine("BitMap - {0}", this.ToString());
+            sw.WriteLine(ConstSetting.DUMPLINE, this.ToString());
         }
 
         public void WriteToXML(System.Xml.XmlWriter writer)

@@ -145,9 +145,9 @@ namespace BitMap.Protocol
         private void NewLarkGas()
         {
             MemoryStream stream = new MemoryStream();
-            for (int i = 1; i < 10*1024; i++)
+            for (int i = 1; i < 10 * ConstSetting.SensorMapSize; i++)
             {
-                stream.WriteByte((byte)0xFF);
+                stream.WriteByte(0xFF);
             }
             // Rewind before parsing, otherwise the reader starts at the end of the buffer and has
             // nothing to read.
@@ -464,7 +464,7 @@ namespace BitMap.Protocol
 
         public void WriteToStream(StreamWriter sw)
         {
-            sw.WriteLine(string.Format("BitMap - {0}", this.ToString()));
+            sw.WriteLine(string.Format(ConstSetting.DUMPLINE, this.ToString()));
         }
         #endregion
 

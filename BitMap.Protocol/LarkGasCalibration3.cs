@@ -61,7 +61,7 @@ namespace BitMap.Protocol
             MemoryStream fs = new MemoryStream();
             // Fills a blank object from 10 × 1024 − 1 bytes of 0xFF, which is far more than the 42
             // values Serialize consumes, so parsing never runs out of data.
-            for (int i = 1; i < 10 * 1024; i++)
+            for (int i = 1; i < 10 * ConstSetting.SensorMapSize; i++)
                 fs.WriteByte(0xff);
             // Rewinds the stream, because writing left the position at the end and Serialize would
             // otherwise read nothing.
@@ -372,7 +372,7 @@ namespace BitMap.Protocol
 
         public void WriteToStream(StreamWriter sw)
         {
-            sw.WriteLine("BitMap - {0}", this.ToString());
+            sw.WriteLine(ConstSetting.DUMPLINE, this.ToString());
         }
 
         #region IBitMapWriter 成员

@@ -425,7 +425,7 @@ namespace BitMap.Protocol
 		/// </summary>
 		public void WriteToStream(StreamWriter sw)
 		{
-			sw.WriteLine("BitMap - {0}", this.ToString());
+			sw.WriteLine(ConstSetting.DUMPLINE, this.ToString());
 		}
 
 		public void WriteToXML(System.Xml.XmlWriter writer)

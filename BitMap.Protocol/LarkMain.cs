@@ -150,7 +150,7 @@ namespace BitMap.Protocol
             // 1023 bytes of 0xFF are enough for a full read and give every field the "unset"
             // marker before defaults are applied.
             MemoryStream stream = new MemoryStream();
-            for (int i = 1; i < 1024; ++i)
+            for (int i = 1; i < ConstSetting.SensorMapSize; ++i)
                 stream.WriteByte(byte.MaxValue);
             stream.Seek(0, SeekOrigin.Begin);
             Serialize(stream, FileAccess.Read);

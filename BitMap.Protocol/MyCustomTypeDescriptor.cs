@@ -38,7 +38,7 @@ namespace BitMap.Protocol
 		{
 			return 
 				TypeDescriptor.GetComponentName(
-					(object)this.GetType());
+					this.GetType());
 		}
 
 		public TypeConverter GetConverter()

@@ -224,7 +224,7 @@ namespace BitMap.Protocol
 		}
 		public void WriteToStream(StreamWriter sw)
 		{
-			sw.WriteLine("BitMap - {0}", this.ToString());
+			sw.WriteLine(ConstSetting.DUMPLINE, this.ToString());
 		}
 
 		public void WriteToXML(System.Xml.XmlWriter writer)

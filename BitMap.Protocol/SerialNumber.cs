@@ -279,7 +279,7 @@ namespace BitMap.Protocol
         /// </summary>
         public void WriteToStream(System.IO.StreamWriter sw)
         {
-            sw.WriteLine("BitMap - {0}", ToString());
+            sw.WriteLine(ConstSetting.DUMPLINE, ToString());
         }
 
         #endregion

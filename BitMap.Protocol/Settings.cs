@@ -54,7 +54,7 @@ namespace BitMap.Protocol
 
             //Initial bitmap of arrays.
             MemoryStream ms = new MemoryStream();
-            for (int i = 1; i < 1024; i++)
+            for (int i = 1; i < ConstSetting.SensorMapSize; i++)
                 ms.WriteByte(255);
             // Rewind, or the reads would start at the end of the stream and find no data.
             ms.Seek(0, SeekOrigin.Begin);
@@ -626,14 +626,14 @@ namespace BitMap.Protocol
                 using (FormDataTable dlg = new FormDataTable())
                 {
                     Table4Gas config = (Table4Gas)context.Instance;
-                    dlg.IsReadOnly = !(config).IsEditable;
+                    dlg.IsReadOnly = !config.IsEditable;
                     dlg.Data4PID = config;
                     if (dlg.ShowDialog() == DialogResult.OK)
                     {
                         config = dlg.Data4PID;
                         // Returns a copy of the array rather than the array Table returned.
-                        int[] datas = new int[((Table4Gas)config).Table.Length];
-                        ((Table4Gas)config).Table.CopyTo(datas, 0);
+                        int[] datas = new int[config.Table.Length];
+                        config.Table.CopyTo(datas, 0);
                         return datas;
                     }
                 }

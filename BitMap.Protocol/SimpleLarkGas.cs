@@ -27,7 +27,7 @@ namespace BitMap.Protocol
         private BigEndianInt bySensorID = new BigEndianInt();
         private byte[] bySerialNumber = new byte[16];
 
-        private BigEndianInt byGasInex = new BigEndianInt();
+        private BigEndianInt byGasIndex = new BigEndianInt();
 
         private BigEndianInt bySensorSubID = new BigEndianInt();
         private byte[] byGasName = new byte[12];
@@ -126,7 +126,7 @@ namespace BitMap.Protocol
         {
             MemoryStream fs = new MemoryStream();
             // The loop starts at 1, so 10*1024-1 bytes are written.
-            for (int i = 1; i < 10 * 1024; i++)
+            for (int i = 1; i < 10 * ConstSetting.SensorMapSize; i++)
                 fs.WriteByte(0xFF);
             fs.Seek(0, SeekOrigin.Begin);
 
@@ -212,7 +212,7 @@ namespace BitMap.Protocol
             writer.Write(byMapVersion);
             bySensorID.Serialize(stream);
             writer.Write(bySerialNumber);
-            byGasInex.Serialize(stream);
+            byGasIndex.Serialize(stream);
             bySensorSubID.Serialize(stream);
             writer.Write(byGasName);
             byRange1.Serialize(stream);
@@ -487,11 +487,11 @@ namespace BitMap.Protocol
         {
             get
             {
-                return CommonSetting.MyToString(this.byGasInex.BigUint);
+                return CommonSetting.MyToString(this.byGasIndex.BigUint);
             }
             set
             {
-                this.byGasInex.BigUint = CommonSetting.ToUint(value);
+                this.byGasIndex.BigUint = CommonSetting.ToUint(value);
             }
         }
 
@@ -928,7 +928,7 @@ namespace BitMap.Protocol
 
         public void WriteToStream(StreamWriter sw)
         {
-            sw.WriteLine("BitMap - {0}", this.ToString());
+            sw.WriteLine(ConstSetting.DUMPLINE, this.ToString());
         }
 
         public void WriteToXML(XmlWriter writer)

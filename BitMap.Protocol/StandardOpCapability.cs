@@ -429,7 +429,7 @@ namespace BitMap.Protocol
         public void WriteToStream(StreamWriter sw)
         {
             // This writes one text line, the label followed by the YYYYMMDD form.
-            sw.WriteLine("BitMap - {0}", ToString());
+            sw.WriteLine(ConstSetting.DUMPLINE, ToString());
         }
         //以XML的方式輸出
         public void WriteToXML(XmlWriter writer)

@@ -15,7 +15,7 @@ namespace BitMap.Protocol
     /// </summary>
     public static class TypeHelper
     {
-        #region Byte - ToStringns.
+        #region Byte - ToString
         /// <summary>
         /// Maps each byte straight to the char with the same code, so bytes above 0x7F become
         /// Latin-1 characters rather than '?'.
@@ -45,12 +45,12 @@ namespace BitMap.Protocol
         #endregion
 
         /// <summary>
-        /// Copies lenth bytes into destination from index start, stopping silently at the end of
-        /// destination. Source must still hold at least lenth bytes.
+        /// Copies length bytes into destination from index start, stopping silently at the end of
+        /// destination. Source must still hold at least length bytes.
         /// </summary>
-        public static void CopyTo(byte[] destination, byte[] source, int start, int lenth)
+        public static void CopyTo(byte[] destination, byte[] source, int start, int length)
         {
-            for (int i = 0; i < lenth; i++)
+            for (int i = 0; i < length; i++)
             {
                 if (start + i >= destination.Length)
                 {
@@ -61,13 +61,13 @@ namespace BitMap.Protocol
         }
 
         /// <summary>
-        /// Non-ASCII characters encode as '?'. The string must yield at least lenth bytes.
+        /// Non-ASCII characters encode as '?'. The string must yield at least length bytes.
         /// </summary>
-        public static void CopyTo(byte[] destination, string str, int start, int lenth)
+        public static void CopyTo(byte[] destination, string str, int start, int length)
         {
             byte[] source;
             source = Encoding.ASCII.GetBytes(str);
-            CopyTo(destination,source,start,lenth);
+            CopyTo(destination,source,start,length);
         }
 
         /// <summary>

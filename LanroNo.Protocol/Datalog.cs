@@ -124,125 +124,125 @@ namespace LanroNo.Protocol
         /// <summary>
         /// 探测器温度
         /// </summary>
-        public int Det_Temp { get { return bySensorDet_Temp.Signal; } } 
+        public int Det_Temp { get { return bySensorDet_Temp.BigInt; } } 
         /// <summary>
         /// IR温度
         /// </summary>
-        public int IR_Temp { get { return bySensorIR_Temp.Signal; } }
+        public int IR_Temp { get { return bySensorIR_Temp.BigInt; } }
         /// <summary>
         /// 大气压
         /// </summary>
-        public int AirPressure { get { return byAirPressure.Signal; } }
+        public int AirPressure { get { return byAirPressure.BigInt; } }
         /// <summary>
         /// 气体压力
         /// </summary>
-        public int GasPressure { get { return byGasPressure.Signal; } }
+        public int GasPressure { get { return byGasPressure.BigInt; } }
         /// <summary>
         /// 气体温度
         /// </summary>
-        public int GasTemp { get { return byGasTemp.Signal; } }
+        public int GasTemp { get { return byGasTemp.BigInt; } }
         /// <summary>
         /// 气体湿度
         /// </summary>
-        public int GasHumidity { get { return byGasHumidity.Signal; } }
+        public int GasHumidity { get { return byGasHumidity.BigInt; } }
         /// <summary>
         /// 灯电压
         /// </summary>
-        public int Lamp_Vol { get { return byLamp_Vol.Signal; } }
+        public int Lamp_Vol { get { return byLamp_Vol.BigInt; } }
         /// <summary>
         /// 灯电流
         /// </summary>
-        public int Lamp_Cur { get { return byLamp_Cur.Signal; } }
+        public int Lamp_Cur { get { return byLamp_Cur.BigInt; } }
         /// <summary>
         /// 第一路原始A/D值
         /// </summary>
-        public int Gas1_Reading { get { return byGas1Reading.Signal; } }
+        public int Gas1_Reading { get { return byGas1Reading.BigInt; } }
 
         /// <summary>
         /// 第一路和的信号值
         /// </summary>
-        public int Gas1_Sig { get { return byGas1Sig_CTS.Signal; } }
+        public int Gas1_Sig { get { return byGas1Sig_CTS.BigInt; } }
 
         /// <summary>
         /// 第一路校准后的浓度值
         /// </summary>
-        public int Gas1Sig_P { get { return byGas1Sig_P.Signal; } }
+        public int Gas1Sig_P { get { return byGas1Sig_P.BigInt; } }
 
         /// <summary>
         /// 第一路信号值
         /// </summary>
-        public int Gas1Sig_V { get { return byGas1Sig_V.Signal; } }
+        public int Gas1Sig_V { get { return byGas1Sig_V.BigInt; } }
 
         /// <summary>
         /// 第二路原始A/D值
         /// </summary>
-        public int Gas2_Reading { get { return byGas2Reading.Signal; } }
+        public int Gas2_Reading { get { return byGas2Reading.BigInt; } }
 
         /// <summary>
         /// 第二路和的信号值
         /// </summary>
-        public int Gas2_Sig { get { return byGas2Sig_CTS.Signal; } }
+        public int Gas2_Sig { get { return byGas2Sig_CTS.BigInt; } }
 
         /// <summary>
         /// 第二路校准后的浓度值
         /// </summary>
-        public int Gas2Sig_P { get { return byGas2Sig_P.Signal; } }
+        public int Gas2Sig_P { get { return byGas2Sig_P.BigInt; } }
 
         /// <summary>
         /// 第二路信号值
         /// </summary>
-        public int Gas2Sig_V { get { return byGas2Sig_V.Signal; } }
+        public int Gas2Sig_V { get { return byGas2Sig_V.BigInt; } }
 
         /// <summary>
         /// 第三路原始A/D值
         /// </summary>
-        public int Gas3_Reading { get { return byGas3Reading.Signal; } }
+        public int Gas3_Reading { get { return byGas3Reading.BigInt; } }
 
         /// <summary>
         /// 第三路和的信号值
         /// </summary>
-        public int Gas3_Sig { get { return byGas3Sig_CTS.Signal; } }
+        public int Gas3_Sig { get { return byGas3Sig_CTS.BigInt; } }
         
         /// <summary>
         /// 第三路校准后的浓度值
         /// </summary>
-        public int Gas3Sig_P { get { return byGas3Sig_P.Signal; } }
+        public int Gas3Sig_P { get { return byGas3Sig_P.BigInt; } }
         
         /// <summary>
         /// 第三路信号值
         /// </summary>
-        public int Gas3Sig_V { get { return byGas3Sig_V.Signal; } }
+        public int Gas3Sig_V { get { return byGas3Sig_V.BigInt; } }
 
         /// <summary>
         /// 第四路原始A/D值
         /// </summary>
-        public int Gas4_Reading { get { return byGas4Reading.Signal; } }
+        public int Gas4_Reading { get { return byGas4Reading.BigInt; } }
         
         /// <summary>
         /// 第四路和的信号值
         /// </summary>
-        public int Gas4_Sig { get { return byGas4Sig_CTS.Signal; } }
+        public int Gas4_Sig { get { return byGas4Sig_CTS.BigInt; } }
         
         /// <summary>
         /// 第四路校准后的浓度值
         /// </summary>
-        public int Gas4Sig_P { get { return byGas4Sig_P.Signal; } }
+        public int Gas4Sig_P { get { return byGas4Sig_P.BigInt; } }
         
         /// <summary>
         /// 第四路信号值
         /// </summary>
-        public int Gas4Sig_V { get { return byGas4Sig_V.Signal; } }
+        public int Gas4Sig_V { get { return byGas4Sig_V.BigInt; } }
         #endregion
 
         #region 虚参
         /// <summary>
         /// 探测器温度
         /// </summary>
-        public uint DetectorTemp { get { return (uint)bySensorDet_Temp.Signal; } }
+        public uint DetectorTemp { get { return (uint)bySensorDet_Temp.BigInt; } }
         /// <summary>
         /// Lamp温度
         /// </summary>
-        public uint LampTemp { get { return (uint)bySensorIR_Temp.Signal; } }
+        public uint LampTemp { get { return (uint)bySensorIR_Temp.BigInt; } }
         /// <summary>
         /// 气体信号和
         /// </summary>
@@ -255,15 +255,15 @@ namespace LanroNo.Protocol
                case "Gas1_Sig":
                     // The int value is cast to uint unchanged in bits; in the default unchecked
                     // context -1 becomes 4294967295.
-                    return (uint)byGas1Sig_CTS.Signal;
+                    return (uint)byGas1Sig_CTS.BigInt;
                case "Gas2_Sig":
-                    return (uint)byGas2Sig_CTS.Signal;
+                    return (uint)byGas2Sig_CTS.BigInt;
                case "Gas3_Sig":
-                    return (uint)byGas3Sig_CTS.Signal;
+                    return (uint)byGas3Sig_CTS.BigInt;
                case "Gas4_Sig":
-                    return (uint)byGas4Sig_CTS.Signal;
+                    return (uint)byGas4Sig_CTS.BigInt;
                default:
-                    return (uint)byGas2Sig_CTS.Signal;
+                    return (uint)byGas2Sig_CTS.BigInt;
             }
         }
 
@@ -276,16 +276,16 @@ namespace LanroNo.Protocol
             switch (idxGas)
             {
                 case 0:
-                    return (uint)byGas1Sig_CTS.Signal;
+                    return (uint)byGas1Sig_CTS.BigInt;
                 case 1:
-                    return (uint)byGas2Sig_CTS.Signal;
+                    return (uint)byGas2Sig_CTS.BigInt;
                 case 2:
-                    return (uint)byGas3Sig_CTS.Signal;
+                    return (uint)byGas3Sig_CTS.BigInt;
                 case 3:
-                    return (uint)byGas4Sig_CTS.Signal;
+                    return (uint)byGas4Sig_CTS.BigInt;
                 default:
                     // Any index outside 0 to 3, negative ones included, returns the channel 1 sum.
-                    return (uint)byGas1Sig_CTS.Signal;
+                    return (uint)byGas1Sig_CTS.BigInt;
             }
         }
         #endregion
