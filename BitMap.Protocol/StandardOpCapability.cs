@@ -244,14 +244,14 @@ namespace BitMap.Protocol
                 try
                 {
                     // The number is split with integer arithmetic, for example 12345678 gives
-                    // y=1234, r=5678, m=56 and s=78. A month or day out of range makes the
+                    // y=1234, r=5678, m=56 and day=78. A month or day out of range makes the
                     // DateTime constructor throw.
                     int d = int.Parse(value.ToString());
                     int y = d / 10000;
                     int r = d - (y * 10000);
                     int m = r / 100;
-                    int s = r - (m * 100);
-                    dt = new DateTime(y, m, s);
+                    int day = r - (m * 100);
+                    dt = new DateTime(y, m, day);
                 }
                 catch (Exception ex)
                 {
@@ -281,8 +281,7 @@ namespace BitMap.Protocol
                 {
                     int d = int.Parse(value.ToString());
                     int y = d / 100;
-                    int r = d - (y * 100);
-                    int m = r;
+                    int m = d - (y * 100);
                     dt = new DateTime(2000 + y, m, 1);
                 }
                 catch (Exception ex)
@@ -316,13 +315,12 @@ namespace BitMap.Protocol
         [DisplayName("DateTime")]
         public DateTime DT
         {
-            get { return new DateTime((int)yy, mm, dd); }
+            get { return new DateTime(yy, mm, dd); }
             set
             {
-                DateTime dt = value;
-                yy = (short)dt.Year;
-                mm = (byte)dt.Month;
-                dd = (byte)dt.Day;
+                yy = (short)value.Year;
+                mm = (byte)value.Month;
+                dd = (byte)value.Day;
             }
         }
 
@@ -384,8 +382,7 @@ namespace BitMap.Protocol
             d[2] = data.Substring(6, 2);
             try
             {
-                DateTime tmp = new DateTime(int.Parse(d[0]), int.Parse(d[1]), int.Parse(d[2]));
-                date.DT = tmp;
+                date.DT = new DateTime(int.Parse(d[0]), int.Parse(d[1]), int.Parse(d[2]));
             }
             catch (Exception ex)
             {
