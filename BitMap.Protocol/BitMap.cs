@@ -405,10 +405,10 @@ namespace BitMap.Protocol
     [Editor(typeof(BitmapEditor), typeof(UITypeEditor))]
     public class LarkMainBitmap : DataBitmap
     {
-        private EnumAvailable enSystemValue;
-        private EnumAvailable enDefaultValue = EnumAvailable.Unavailable;
-        private EnumAvailable enCalibValue = EnumAvailable.Unavailable;
-        private EnumAvailable enTempComp = EnumAvailable.Unavailable;
+        private EnumAvailable enGas1;
+        private EnumAvailable enGas2 = EnumAvailable.Unavailable;
+        private EnumAvailable enGas3 = EnumAvailable.Unavailable;
+        private EnumAvailable enGas4 = EnumAvailable.Unavailable;
 
         public LarkMainBitmap(byte newMap)
         {
@@ -461,13 +461,13 @@ namespace BitMap.Protocol
         {
             get
             {
-                return enSystemValue;
+                return enGas1;
             }
             set
             {
-                this.NeedRefresh = (enSystemValue == value) ? false : true;
-                enSystemValue = value;
-                if (enSystemValue == EnumAvailable.Available)
+                this.NeedRefresh = (enGas1 == value) ? false : true;
+                enGas1 = value;
+                if (enGas1 == EnumAvailable.Available)
                 {
                     bBitmap &= unchecked((byte)~0x01);
                 }
@@ -489,13 +489,13 @@ namespace BitMap.Protocol
         {
             get
             {
-                return enDefaultValue;
+                return enGas2;
             }
             set
             {
-                this.NeedRefresh = (enDefaultValue == value) ? false : true;
-                enDefaultValue = value;
-                if (enDefaultValue == EnumAvailable.Available)
+                this.NeedRefresh = (enGas2 == value) ? false : true;
+                enGas2 = value;
+                if (enGas2 == EnumAvailable.Available)
                 {
                     bBitmap &= unchecked((byte)~0x02);
                 }
@@ -518,13 +518,13 @@ namespace BitMap.Protocol
         {
             get
             {
-                return enCalibValue;
+                return enGas3;
             }
             set
             {
-                this.NeedRefresh = (enCalibValue == value) ? false : true;
-                enCalibValue = value;
-                if (enCalibValue == EnumAvailable.Available)
+                this.NeedRefresh = (enGas3 == value) ? false : true;
+                enGas3 = value;
+                if (enGas3 == EnumAvailable.Available)
                 {
                     // ~0x04 narrows to 0xFB, clearing only bit 2.
                     bBitmap &= unchecked((byte)~0x04);
@@ -547,13 +547,13 @@ namespace BitMap.Protocol
         {
             get
             {
-                return enTempComp;
+                return enGas4;
             }
             set
             {
-                this.NeedRefresh = (enTempComp == value) ? false : true;
-                enTempComp = value;
-                if (enTempComp == EnumAvailable.Available)
+                this.NeedRefresh = (enGas4 == value) ? false : true;
+                enGas4 = value;
+                if (enGas4 == EnumAvailable.Available)
                 {
                     bBitmap &= unchecked((byte)~0x08);
                 }
@@ -578,10 +578,10 @@ namespace BitMap.Protocol
                 // For 0xF5 (1111 0101), bits 1 and 3 are clear, so GAS 2 and GAS 4 are Available
                 // and Display is "GAS 2,GAS 4".
                 bBitmap = value;
-                enSystemValue = ((bBitmap & 0x01) == 0x00) ? EnumAvailable.Available : EnumAvailable.Unavailable;
-                enDefaultValue = ((bBitmap & 0x02) == 0x00) ? EnumAvailable.Available : EnumAvailable.Unavailable;
-                enCalibValue = ((bBitmap & 0x04) == 0x00) ? EnumAvailable.Available : EnumAvailable.Unavailable;
-                enTempComp = ((bBitmap & 0x08) == 0x00) ? EnumAvailable.Available : EnumAvailable.Unavailable;
+                enGas1 = ((bBitmap & 0x01) == 0x00) ? EnumAvailable.Available : EnumAvailable.Unavailable;
+                enGas2 = ((bBitmap & 0x02) == 0x00) ? EnumAvailable.Available : EnumAvailable.Unavailable;
+                enGas3 = ((bBitmap & 0x04) == 0x00) ? EnumAvailable.Available : EnumAvailable.Unavailable;
+                enGas4 = ((bBitmap & 0x08) == 0x00) ? EnumAvailable.Available : EnumAvailable.Unavailable;
                 this.Display = this.GetDisplay();
             }
         }

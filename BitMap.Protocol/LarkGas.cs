@@ -862,7 +862,7 @@ namespace BitMap.Protocol
         {
             tableChamberTemp.TableName = "Gas" + GasNumber;
             tableChamberTemp.BeginCell = "ChamberTemp";
-            tableChamberTemp.TableColumn = 8.ToString();
+            tableChamberTemp.TableColumn = MaxColumn.ToString();
             tableChamberTemp.TableRow = 1.ToString();
             tableChamberTemp.ItemNums = (ushort)intChamberTemp.Length;
             for (int i = 0; i < intChamberTemp.Length; i++)
@@ -872,7 +872,7 @@ namespace BitMap.Protocol
 
             tableDetectorTemp.TableName = "Gas" + GasNumber;
             tableDetectorTemp.BeginCell = "DetectorTemp";
-            tableDetectorTemp.TableColumn = 8.ToString();
+            tableDetectorTemp.TableColumn = MaxColumn.ToString();
             tableDetectorTemp.TableRow = 1.ToString();
             tableDetectorTemp.ItemNums = (ushort)intDetectorTemp.Length;
             for (int i = 0; i < intDetectorTemp.Length; i++)
@@ -882,7 +882,7 @@ namespace BitMap.Protocol
 
             tableIRSourceKey.TableName = "Gas" + GasNumber;
             tableIRSourceKey.BeginCell = "IRTemp";
-            tableIRSourceKey.TableColumn = 8.ToString();
+            tableIRSourceKey.TableColumn = MaxColumn.ToString();
             tableIRSourceKey.TableRow = 1.ToString();
             tableIRSourceKey.ItemNums = (ushort)intIRSourceKey.Length;
             for (int i = 0; i < intIRSourceKey.Length; i++)
@@ -904,7 +904,7 @@ namespace BitMap.Protocol
 
             tableTableDetect.TableName = "Gas" + GasNumber;
             tableTableDetect.BeginCell = "Detect";
-            tableTableDetect.TableColumn = 8.ToString();
+            tableTableDetect.TableColumn = MaxColumn.ToString();
             tableTableDetect.TableRow = MaxRow.ToString();
             tableTableDetect.ItemNums = (ushort)intTableDetect.Length;
             for (int i = 0; i < intTableDetect.Length; i++)
@@ -914,7 +914,7 @@ namespace BitMap.Protocol
 
             tableTableReference.TableName = "Gas" + GasNumber;
             tableTableReference.BeginCell = "Reference";
-            tableTableReference.TableColumn = 8.ToString();
+            tableTableReference.TableColumn = MaxColumn.ToString();
             tableTableReference.TableRow = MaxRow.ToString();
             tableTableReference.ItemNums = (ushort)intTableReference.Length;
             for (int i = 0; i < intTableReference.Length; i++)
@@ -924,7 +924,7 @@ namespace BitMap.Protocol
 
             tableTableB01.TableName = "Gas" + GasNumber;
             tableTableB01.BeginCell = "B01";
-            tableTableB01.TableColumn = 8.ToString();
+            tableTableB01.TableColumn = MaxColumn.ToString();
             tableTableB01.TableRow = 1.ToString();
             tableTableB01.ItemNums = (ushort)intTableB01.Length;
             for (int i = 0; i < intTableB01.Length; i++)
@@ -934,7 +934,7 @@ namespace BitMap.Protocol
 
             tableTableB1.TableName = "Gas" + GasNumber;
             tableTableB1.BeginCell = "B1";
-            tableTableB1.TableColumn = 8.ToString();
+            tableTableB1.TableColumn = MaxColumn.ToString();
             tableTableB1.TableRow = MaxRow.ToString();
             tableTableB1.ItemNums = (ushort)intTableB1.Length;
             for (int i = 0; i < intTableB1.Length; i++)
@@ -972,7 +972,7 @@ namespace BitMap.Protocol
             byTableRowNumber.BigUint = MaxRow;
             byTableColumnNumber.BigUint = MaxColumn;
             byDivideFactor.BigUint = 0;
-            bySignalPolarity.BigUint = (uint)(int)EnumPolarity.Negetive;
+            bySignalPolarity.BigUint = (uint)EnumPolarity.Negetive;
             byCalibrationType.BigUint = 2;
             byTempCompensationTypeZero.BigUint = 1;
             byTempCompensationTypeSensitivity.BigUint = 1;
@@ -1004,7 +1004,7 @@ namespace BitMap.Protocol
                 }
                 else if (value != null)
                 {
-                    writer.WriteLine(strPreset + " -- " + name.ToString() + " : " + value.ToString());
+                    writer.WriteLine(strPreset + " -- " + name + " : " + value.ToString());
                 }
             }
         }
@@ -1438,8 +1438,7 @@ namespace BitMap.Protocol
             }
             set
             {
-                uint nValue = CommonSetting.ToUint(value);
-                byMinimumCalibrationValue.BigUint = nValue;
+                byMinimumCalibrationValue.BigUint = CommonSetting.ToUint(value);
             }
         }
         [Category(" Basic Info")]
@@ -1876,7 +1875,7 @@ namespace BitMap.Protocol
                 // RefreshTable copies back.
                 if (nValue > MaxRow)
                 {
-                    nValue = 20;
+                    nValue = MaxRow;
                 }
                 if (nValue <= 0)
                 {
@@ -1903,9 +1902,9 @@ namespace BitMap.Protocol
                 uint nValue = CommonSetting.ToUint(value);
                 // The column count is clamped to 1 through 8 (MaxColumn). The tables' edits are
                 // kept as in TableRowNumber.
-                if (nValue > 8)
+                if (nValue > MaxColumn)
                 {
-                    nValue = 8;
+                    nValue = MaxColumn;
                 }
                 if (nValue <= 0)
                 {

@@ -87,8 +87,7 @@ namespace BitMap.Protocol
                 object propValue = prop.GetValue(obj);
                 if (propValue is IBitMapWriter)
                 {
-                    IBitMapWriter childObj = propValue as IBitMapWriter;
-                    childObj.WriteToStream(writer);
+                    ((IBitMapWriter)propValue).WriteToStream(writer);
                 }
                 else if (propValue != null)
                     writer.WriteLine("{0} -- {1} : {2}", strPreset, propName, propValue);
@@ -384,7 +383,7 @@ namespace BitMap.Protocol
 
         #endregion
 
-        #region IObject 成员
+        #region IBitMapWriter 成员
 
         public void Serialize(Stream fs)
         {
@@ -396,7 +395,7 @@ namespace BitMap.Protocol
 
         #endregion
 
-        #region IObject 成员
+        #region IBitMapWriter 成员
 
 
         public byte[] ToBytes()
@@ -410,7 +409,7 @@ namespace BitMap.Protocol
 
         #endregion
 
-        #region IObject 成员
+        #region IBitMapWriter 成员
 
         public byte[] ToBinaryBytes()
         {

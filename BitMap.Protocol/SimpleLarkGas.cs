@@ -18,8 +18,8 @@ namespace BitMap.Protocol
             " Basic Info",
             " Lookup Table",
             " User Calibration Data",
-            (char)160 + "Manufactory Calibration Data",
-            (char)160 + "X$ Gas Compensation",
+            "\x00A0Manufactory Calibration Data",
+            "\x00A0X$ Gas Compensation",
         };
 
         private byte[] byMapVersion = new byte[4];
@@ -65,14 +65,14 @@ namespace BitMap.Protocol
 
         private BigEndianInt byTableRowNumber = new BigEndianInt();
         private BigEndianInt byTableColumnNumber = new BigEndianInt();
-        private uint[] intChamberTemp = new uint[8];
-        private uint[] intDetectorTemp = new uint[8];
-        private uint[] intIRSourceKey = new uint[8];
-        private uint[] intConcentrations = new uint[20];//20 Table Row Number Max
-        private uint[] intTableDetect = new uint[160];//160 Table Row Number * Column Number Max
-        private uint[] intTableReference = new uint[160];
-        private uint[] intTableB01 = new uint[8];//8 Table Column Number Max
-        private uint[] intTableB1 = new uint[160];
+        private uint[] intChamberTemp = new uint[MaxColumn];
+        private uint[] intDetectorTemp = new uint[MaxColumn];
+        private uint[] intIRSourceKey = new uint[MaxColumn];
+        private uint[] intConcentrations = new uint[MaxRow];//20 Table Row Number Max
+        private uint[] intTableDetect = new uint[MaxColumn * MaxRow];//160 Table Row Number * Column Number Max
+        private uint[] intTableReference = new uint[MaxColumn * MaxRow];
+        private uint[] intTableB01 = new uint[MaxColumn];//8 Table Column Number Max
+        private uint[] intTableB1 = new uint[MaxColumn * MaxRow];
 
         private byte[] byReserved2 = new byte[384];
         private byte[] byCheckSum2 = new byte[4];
@@ -144,7 +144,7 @@ namespace BitMap.Protocol
             byTableRowNumber.BigUint = MaxRow;
             byTableColumnNumber.BigUint = MaxColumn;
             byDivideFactor.BigUint = 0;
-            bySignalPolarity.BigUint = 1;
+            bySignalPolarity.BigUint = (uint)EnumPolarity.Negetive;
             byCalibrationType.BigUint = 2;
             byTempCompensationTypeZero.BigUint = 1;
             byTempCompensationTypeSensitivity.BigUint = 1;
