@@ -425,9 +425,9 @@ namespace LanroNo.Protocol
             }
         }
 
-        public void SetDAQFrequency(int millseconds)
+        public void SetDAQFrequency(int milliseconds)
         {
-            PollingFrequency = millseconds;
+            PollingFrequency = milliseconds;
         }
 
         public void ResetREC()
