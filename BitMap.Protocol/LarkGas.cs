@@ -705,8 +705,8 @@ namespace BitMap.Protocol
             }
             // The grid always uses the full 8 by 20 size, whatever the stored row and column
             // counts say, so cell positions never move.
-            uint intCol = 8;
-            uint intRow = 20;
+            uint intCol = MaxColumn;
+            uint intRow = MaxRow;
             // (20*3+4)*(8+1) = 64*9 = 576 items.
             tableLookup.ItemNums = (ushort)((intRow * 3 + 4) * (intCol + 1));
             tableLookup.TableName = "Gas" + GasNumber;
@@ -790,8 +790,8 @@ namespace BitMap.Protocol
         /// </summary>
         void ConvertFromAllTable()
         {
-            uint intCol = 8;
-            uint intRow = 20;
+            uint intCol = MaxColumn;
+            uint intRow = MaxRow;
             // The walk must skip exactly the same blank cells as ConvertToAllTable, or every later
             // value shifts by one.
             int index = 1;

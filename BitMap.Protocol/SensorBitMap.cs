@@ -148,7 +148,7 @@ namespace BitMap.Protocol
                 {
                     if (MyKey.Value == value)
                     {
-                        this.chUnitCode.BigUint = (byte)MyKey.Key;
+                        this.chUnitCode.BigUint = MyKey.Key;
                         string strName = value;
                         // Left-pads to the 8-byte unit-name length.
                         while (strName.Length < chUnitName.Length)
